@@ -47,5 +47,5 @@ namespace ValheimModProject {
         void OnDestroy(){ UnityEngine.SceneManagement.SceneManager.activeSceneChanged-=SceneChanged; if(Runtime!=null)Runtime.Run("Shutdown",delegate{if(Menu!=null){Menu.Close();Menu.Dispose();}if(Players!=null)Players.Restore();if(World!=null)World.Restore();if(State!=null)State.Save();Config.Save();});
             // Animation cleanup runs in its own labeled call, apart from the shutdown block.
             // Patches are removed last, after every restore step.
-            if(Runtime!=null)Runtime.Run("Animation cleanup",AttackSpeed.Restore); if(harmony!=null)harmony.UnpatchSelf(); Instance=null; } }
+            if(Runtime!=null)Runtime.Run("Animation cleanup",AttackSpeed.Restore); if(harmony!=null)harmony.UnpatchAll(Id); Instance=null; } }
 }

@@ -82,6 +82,29 @@ public sealed class PlayerService {
    if(settings.On("Durability")||(settings.On("Hammer")&&item.m_shared.m_buildPieces!=null)) item.m_durability=SafeValues.Clamp(item.GetMaxDurability(),0f,1e8f);
  }
  /// <summary>
+ /// Runs every 0.2 seconds with the interval in game time. A new local player first gets the old
+ /// one's changes restored. Native modes follow their toggles (noclip also flies), noclip keeps the
+ /// rigidbody's collisions off and remembers where it began, and the bars and regeneration follow
+ /// the PLAYER settings. Multipliers scale recorded originals; overrides of 0 restore them.
+ /// </summary>
+ public void Tick(float interval){
+  var player=runtime.Player;if(player!=active){Restore();active=player;}
+  if(player==null||!runtime.CanMutate)return;
+  ToggleNative(settings.On("God"),ref godApplied,ref originalGod,player.InGodMode,player.SetGodMode);
+  ToggleNative(settings.On("Ghost"),ref ghostApplied,ref originalGhost,player.InGhostMode,player.SetGhostMode);
+  ToggleNative(settings.On("Fly")||settings.On("Noclip"),ref flyApplied,ref originalFly,player.InDebugFlyMode,on=>{if(player.InDebugFlyMode()!=on)player.ToggleDebugFly();});
+  if(!settings.On("Noclip"))RestoreNoclip(true);else if(noclipBody==null&&(noclipBody=player.GetComponent<Rigidbody>())!=null){oldCollisions=noclipBody.detectCollisions;safeNoclipPosition=player.transform.position;noclipBody.detectCollisions=false;}
+  if(settings.On("Health"))player.SetHealth(player.GetMaxHealth());else if(settings.Get("HealthRegen")>0f)player.Heal(Mathf.Min(settings.Get("HealthRegen")*interval,player.GetMaxHealth()-player.GetHealth()),false);
+  if(settings.On("Stamina"))player.AddStamina(player.GetMaxStamina());
+  if(settings.On("Eitr"))player.AddEitr(player.GetMaxEitr());
+  if(settings.On("Rested"))player.GetSEMan().AddStatusEffect(SEMan.s_statusEffectRested,true,0,0f);
+  RefillDurability(player);
+  ScaleField(player,"m_staminaRegen","StaminaRegen");ScaleField(player,"m_eiterRegen","EitrRegen");ScaleField(player,"m_walkSpeed","MoveSpeed");ScaleField(player,"m_speed","MoveSpeed");ScaleField(player,"m_runSpeed","RunSpeed");ScaleField(player,"m_swimSpeed","SwimSpeed");ScaleField(player,"m_jumpForce","Jump");
+  bool flying=player.InDebugFlyMode();fields.Set(player,"m_flySlowSpeed",settings.Get("FlySpeed"),flying);fields.Set(player,"m_flyFastSpeed",settings.Get("FlySpeed"),flying);
+  fields.Set(player,"m_maxCarryWeight",settings.Get("Carry"),settings.Get("Carry")>0f);fields.Set(player,"m_autoPickupRange",settings.Get("Pickup"),settings.Get("Pickup")>0f);
+  if(settings.On("PowerCooldown"))player.m_guardianPowerCooldown=0f;
+ }
+ /// <summary>
  /// Clearing noclipBody makes a second call return early.
  /// </summary>
  void RestoreNoclip(bool returnToSafePosition){if(noclipBody==null)return;noclipBody.detectCollisions=oldCollisions;if(active!=null&&returnToSafePosition){active.TeleportTo(safeNoclipPosition,active.transform.rotation,false);runtime.Notify("Noclip disabled. Returned to the position where it was enabled.");}noclipBody=null;}

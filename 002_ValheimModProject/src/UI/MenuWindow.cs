@@ -557,7 +557,7 @@ namespace ValheimModProject.UI
         /// Returns -1 for an empty list and leaves choices untouched. If a stored index is past the
         /// end of a shorter list, it falls back to 0 and is saved as 0.
         /// </summary>
-        public int Dropdown(string key, string label, string[] values)
+        public int Dropdown(string key, string label, params string[] values)
         {
             if (values.Length == 0) { Note(label + ": no entries available"); return -1; }
             if (!choices.TryGetValue(key, out int selectedIndex) || selectedIndex >= values.Length) selectedIndex = 0;

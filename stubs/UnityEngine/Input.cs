@@ -1,0 +1,48 @@
+// Stand-in for Unity's legacy input manager (UnityEngine.Input) under the stand-in host: the host holds keys
+// with Input.SetKey and advances frames with Time.Step; GetKeyDown/GetKeyUp are true only in the frame of the change.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();      // what the host holds now
+        static readonly HashSet<KeyCode> s_frameHeld = new HashSet<KeyCode>(); // held as seen in the current frame
+        static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
+        static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static string inputString { get; set; } = "";
+        public static bool anyKey => s_frameHeld.Count > 0;
+        public static bool anyKeyDown => s_down.Count > 0;
+
+        // Stand-in only: press (held=true) or release a key; takes effect from the next Time.Step frame.
+        public static void SetKey(KeyCode key, bool held)
+        {
+            if (held) s_held.Add(key); else s_held.Remove(key);
+        }
+        // Stand-in only: release every key.
+        public static void ReleaseAll() => s_held.Clear();
+        public static void SetAxis(string name, float value) => s_axes[name] = value;
+
+        internal static void NewFrame()
+        {
+            s_down.Clear(); s_up.Clear();
+            foreach (var k in s_held) if (!s_frameHeld.Contains(k)) s_down.Add(k);
+            foreach (var k in s_frameHeld) if (!s_held.Contains(k)) s_up.Add(k);
+            s_frameHeld.Clear();
+            s_frameHeld.UnionWith(s_held);
+        }
+
+        public static bool GetKey(KeyCode key) => s_frameHeld.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+    }
+}
