@@ -235,6 +235,27 @@ namespace ValheimModProject.Installer.Tests
             }
         }
 
+        // Jobs I4 and I5 with the embedded payload: the bundled runtime passes CheckRuntime, the
+        // mod on disk is the built one, and uninstall keeps the shared runtime.
+        [Fact]
+        public void EmbeddedPayloadInstallsTheModAndAWorkingRuntime()
+        {
+            var payload = InstallEngine.LoadPayload();
+            Install(payload);
+            string error;
+            InstallEngine.CheckRuntime(game, out error);
+            Assert.Null(error);
+            string built = Path.Combine(Repository(), "002_ValheimModProject", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "netstandard2.1", "ValheimModMenu.dll");
+            Assert.Equal(System.IO.File.ReadAllBytes(built), System.IO.File.ReadAllBytes(At(ModPath)));
+            InstallEngine.Uninstall(game, false, false);
+            Assert.False(System.IO.File.Exists(At(ModPath)));
+            Assert.True(System.IO.File.Exists(At("BepInEx/core/BepInEx.dll")));
+            Assert.True(System.IO.File.Exists(At("winhttp.dll")));
+            string output;
+            Assert.Equal(3, Run(out output, "--dry-run", "--game", game));
+            Assert.Contains("Choose a local Windows game directory.", output);
+        }
+
         // Job I3 from the command line: no Steam here, so exit 2 with the report written.
         [Fact]
         public void DiscoverCommandReportsAndExitsTwoWithoutGames()
