@@ -48,19 +48,20 @@ public partial class GameCamera : MonoBehaviour
     static GameCamera m_instance;
     public static GameCamera instance => m_instance;
     public float m_fov = 65f, m_distance = 4f, m_minDistance = 1f, m_maxDistance = 6f, m_freeFlySpeed = 20f;
+    public float m_pitch; // stand-in: how many degrees the camera looks down from the player's heading
     bool m_freeFly;
     Camera m_camera;
 
     void Awake() { m_instance = this; m_camera = GetComponent<Camera>(); }
     void OnDestroy() { if (m_instance == this) m_instance = null; }
-    // Follows the local player from behind at m_distance, looking where it looks; free fly leaves the camera be.
+    // Follows the local player from behind at m_distance, looking where it looks (m_pitch degrees down); free fly leaves the camera be.
     void LateUpdate()
     {
         if (m_camera != null) m_camera.fieldOfView = m_fov;
         Player player = Player.m_localPlayer;
         if (m_freeFly || player == null) return;
         float distance = Mathf.Clamp(m_distance, m_minDistance, m_maxDistance);
-        transform.rotation = player.transform.rotation;
+        transform.rotation = player.transform.rotation * Quaternion.Euler(m_pitch, 0f, 0f);
         transform.position = player.transform.position + Vector3.up * 2f - player.transform.forward * distance;
     }
     public static bool InFreeFly() => m_instance != null && m_instance.m_freeFly;
