@@ -222,6 +222,14 @@ namespace ValheimModMenu.Tests
             Assert.Equal(100f, Player.transform.position.x);
             Confirm("TELEPORT");
             Assert.Equal(10f, Player.transform.position.x);
+            Click("SELECT ON MAP");
+            Assert.False(P.Menu.IsOpen);
+            Minimap.instance.OnMapMiddleClick(null); Host.Frames(1);
+            Assert.True(P.Menu.IsOpen);
+            Vector3 picked = P.World.PendingMapDestination;
+            Confirm("CONFIRM MAP TELEPORT");
+            Assert.Equal(picked, Player.transform.position);
+            Assert.False(P.World.HasMapDestination);
         }
 
         [Fact]
