@@ -36,7 +36,7 @@ namespace ValheimModProject.Services
         public bool SelectMapDestination, HasMapDestination;
         public Vector3 PendingMapDestination;
         float nextScan, previousTimeScale = 1f;
-        bool timeForced, scaleChanged, weatherForced, windForced, freecam, hudHidden;
+        bool timeForced, scaleChanged, weatherForced, windForced, steering, freecam, hudHidden;
 
         public WorldService(RuntimeContext runtime, DatabaseService databases, LocalStateStore state)
         { this.runtime = runtime; this.databases = databases; this.state = state; }
@@ -78,8 +78,11 @@ namespace ValheimModProject.Services
                 Override(camera, "m_maxDistance", settings.Get("CameraDistance"), settings.Get("CameraDistance") > 0f);
             }
             foreach (var entry in overridden.ToList()) if (!live.Contains(entry.Key)) Override(entry.Key, entry.Value, 0f, false);
-            // The wind follows the controlled boat's heading while the helper is on.
-            if (settings.On("FavorableWind") && ship != null && EnvMan.instance != null) { EnvMan.instance.SetDebugWind(ship.transform.eulerAngles.y, 1f); windForced = true; }
+            // The wind follows the controlled boat's heading while the helper is on, and returns to
+            // the game's wind once it is switched off.
+            if (EnvMan.instance == null) return;
+            if (settings.On("FavorableWind") && ship != null) { EnvMan.instance.SetDebugWind(ship.transform.eulerAngles.y, 1f); windForced = steering = true; }
+            else if (steering && !settings.On("FavorableWind")) { EnvMan.instance.ResetDebugWind(); windForced = steering = false; }
         }
         void Scale(object target, string field, float factor, HashSet<object> live)
         {
@@ -101,7 +104,7 @@ namespace ValheimModProject.Services
             Esp.Clear();
             EntityCount = ZNetScene.instance == null ? 0 : ZNetScene.instance.NrOfInstances();
             Mark<ItemDrop>(settings.On("EspItems"), x => DatabaseService.Localize(x.m_itemData.m_shared.m_name) + " ×" + x.m_itemData.m_stack);
-            Mark<Character>(settings.On("EspCreatures") || settings.On("EspBosses"), x => x.IsPlayer() || !settings.On("EspCreatures") && !x.IsBoss() ? null : DatabaseService.Localize(x.m_name), 2f);
+            Mark<Character>(settings.On("EspCreatures") || settings.On("EspBosses"), x => x.IsPlayer() || (!settings.On("EspCreatures") && !x.IsBoss()) ? null : DatabaseService.Localize(x.m_name), 2f);
             Mark<Pickable>(settings.On("EspResources"), PrefabName);
             Mark<TreeBase>(settings.On("EspResources"), PrefabName);
             Mark<MineRock>(settings.On("EspResources"), PrefabName);
@@ -142,7 +145,7 @@ namespace ValheimModProject.Services
             if (scaleChanged) Time.timeScale = previousTimeScale;
             if (freecam && GameCamera.instance != null && GameCamera.InFreeFly()) GameCamera.instance.ToggleFreeFly();
             if (hudHidden && Hud.instance != null) Hud.instance.m_rootObject.SetActive(true);
-            timeForced = scaleChanged = weatherForced = windForced = freecam = hudHidden = false;
+            timeForced = scaleChanged = weatherForced = windForced = steering = freecam = hudHidden = false;
         }
 
         public void Teleport(Vector3 target)
@@ -181,7 +184,7 @@ namespace ValheimModProject.Services
         /// </summary>
         public void Dump(string kind)
         {
-            Func<IEnumerable<CatalogEntry>, IEnumerable<string>> catalog = rows => rows.Select(x => x.Id + "\t" + x.Name + "\t" + x.Kind);
+            Func<IEnumerable<CatalogEntry>, IEnumerable<string>> catalog = entries => entries.Select(x => x.Id + "\t" + x.Name + "\t" + x.Kind);
             IEnumerable<string> lines;
             switch (kind)
             {
@@ -196,11 +199,11 @@ namespace ValheimModProject.Services
                 case "Locations": lines = Require(ZoneSystem.instance, "Locations").GetLocationList().Where(x => x.m_location != null).Select(x => x.m_location.m_prefabName + "\t" + x.m_position.x + "\t" + x.m_position.y + "\t" + x.m_position.z); break;
                 default: throw new ArgumentException("Unknown database dump: " + kind);
             }
-            List<string> rows2 = lines.ToList();
+            List<string> rows = lines.ToList();
             Directory.CreateDirectory(state.DirectoryPath);
             string path = Path.Combine(state.DirectoryPath, "dump-" + kind.Replace(" ", "").ToLowerInvariant() + ".txt");
-            File.WriteAllLines(path, rows2);
-            runtime.Notify("Saved " + rows2.Count + " " + kind.ToLowerInvariant() + " to " + path + ".");
+            File.WriteAllLines(path, rows);
+            runtime.Notify("Saved " + rows.Count + " " + kind.ToLowerInvariant() + " to " + path + ".");
         }
         static T Require<T>(T instance, string name) where T : class { if (instance == null) throw new InvalidOperationException(name + " are available once a world is loaded."); return instance; }
 
@@ -392,7 +395,7 @@ namespace ValheimModProject.Services
         {
             runtime.RequirePlayer();
             if (EnvMan.instance == null) throw new InvalidOperationException("The environment system is unavailable.");
-            EnvMan.instance.ResetDebugWind(); windForced = false;
+            EnvMan.instance.ResetDebugWind(); windForced = steering = false;
             runtime.Notify("Wind follows the game again.");
         }
 
