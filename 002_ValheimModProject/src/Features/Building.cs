@@ -24,7 +24,11 @@ internal static class FreeResources
 [HarmonyPatch(typeof(Player), "HaveRequirements", typeof(Recipe), typeof(bool), typeof(int), typeof(int))]
 internal static class CraftRequirements
 {
-    private static void Postfix(Player __instance, bool discover, int qualityLevel, ref bool __result) { if (!discover && FreeResources.Free(__instance, qualityLevel)) __result = true; }
+    // Free materials waive the materials alone: the station and its level are still asked (through CraftingStations).
+    private static void Postfix(Player __instance, Recipe recipe, bool discover, int qualityLevel, ref bool __result)
+    {
+        if (!__result && !discover && FreeResources.Free(__instance, qualityLevel)) __result = (bool)Reflect.Call(__instance, "RequiredCraftingStation", recipe, qualityLevel, true);
+    }
 }
 
 [HarmonyPatch(typeof(Player), "HaveRequirements", typeof(Piece), typeof(Player.RequirementMode))]

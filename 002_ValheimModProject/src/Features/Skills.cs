@@ -11,7 +11,12 @@ namespace ValheimModProject.Features
 [HarmonyPatch(typeof(Skills), "OnDeath")]
 internal static class NoSkillLoss
 {
-    private static bool Prefix(Skills __instance) { return !(Gate.On("NoSkillLoss") && Gate.Local(Reflect.Get<Player>(__instance, "m_player"))); }
+    // The game marks the player dead before it lowers the skills, so this skips Gate's living-player check.
+    private static bool Prefix(Skills __instance)
+    {
+        Player player = Reflect.Get<Player>(__instance, "m_player");
+        return !(Gate.P != null && Gate.P.World != null && player != null && player == Gate.P.Runtime.Player && Gate.P.Settings.On("NoSkillLoss"));
+    }
 }
 
 [HarmonyPatch(typeof(Skills), "RaiseSkill")]

@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -193,10 +194,10 @@ namespace ValheimModProject.Services
                 case "Prefabs": lines = catalog(databases.Prefabs); break;
                 case "Build Pieces": lines = catalog(databases.Pieces); break;
                 case "Skills": lines = databases.Skills().Select(x => x.m_skill.ToString()); break;
-                case "Status Effects": lines = databases.Effects.Select(x => x.name + "\t" + DatabaseService.Localize(x.m_name) + "\t" + x.m_ttl); break;
+                case "Status Effects": lines = databases.Effects.Select(x => x.name + "\t" + DatabaseService.Localize(x.m_name) + "\t" + x.m_ttl.ToString(CultureInfo.InvariantCulture)); break;
                 case "Environments": lines = Require(EnvMan.instance, "Environments").m_environments.Where(x => x != null).Select(x => x.m_name); break;
                 case "Events": lines = Require(RandEventSystem.instance, "Events").m_events.Where(x => x != null).Select(x => x.m_name); break;
-                case "Locations": lines = Require(ZoneSystem.instance, "Locations").GetLocationList().Where(x => x.m_location != null).Select(x => x.m_location.m_prefabName + "\t" + x.m_position.x + "\t" + x.m_position.y + "\t" + x.m_position.z); break;
+                case "Locations": lines = Require(ZoneSystem.instance, "Locations").GetLocationList().Where(x => x.m_location != null).Select(x => x.m_location.m_prefabName + "\t" + x.m_position.x.ToString(CultureInfo.InvariantCulture) + "\t" + x.m_position.y.ToString(CultureInfo.InvariantCulture) + "\t" + x.m_position.z.ToString(CultureInfo.InvariantCulture)); break;
                 default: throw new ArgumentException("Unknown database dump: " + kind);
             }
             List<string> rows = lines.ToList();

@@ -73,17 +73,20 @@ namespace ValheimModMenu.Tests
         public void SkillKeysKeepSkillsOnDeathAndScaleGain()
         {
             var skills = Player.GetSkills();
-            float swords = skills.GetSkillLevel(Skills.SkillType.Swords);
-            Flag("NoSkillLoss", true); skills.OnDeath();
-            Assert.Equal(swords, skills.GetSkillLevel(Skills.SkillType.Swords));
-            Flag("NoSkillLoss", false); skills.OnDeath();
-            Assert.True(skills.GetSkillLevel(Skills.SkillType.Swords) < swords);
             var run = (Skills.Skill)Reflect.Call(skills, "GetSkill", Skills.SkillType.Run);
             var before = (run.m_level, run.m_accumulator);
             Number("SkillGain", 0f); skills.RaiseSkill(Skills.SkillType.Run, 1f);
             Assert.Equal(before, (run.m_level, run.m_accumulator));
             Number("SkillGain", 1f); skills.RaiseSkill(Skills.SkillType.Run, 1f);
             Assert.NotEqual(before, (run.m_level, run.m_accumulator));
+            // A lethal hit through the game's damage path: the player is dead when the skills drop.
+            float swords = skills.GetSkillLevel(Skills.SkillType.Swords);
+            Flag("NoSkillLoss", true); Player.Damage(Hit(1000f));
+            Assert.True(Player.IsDead());
+            Assert.Equal(swords, Player.GetSkills().GetSkillLevel(Skills.SkillType.Swords));
+            Host.Dispose(); Host = Start();
+            Flag("NoSkillLoss", false); Player.Damage(Hit(1000f));
+            Assert.True(Player.GetSkills().GetSkillLevel(Skills.SkillType.Swords) < swords);
         }
 
         [Fact]
@@ -94,9 +97,10 @@ namespace ValheimModMenu.Tests
             Flag("NoWorkbench", true); Flag("NoBuildCost", true);
             Assert.True(Player.HaveRequirements(table, Player.RequirementMode.CanBuild));
             Assert.NotNull(table.m_craftingStation);
-            int wood = Player.GetInventory().CountItems("$item_wood");
+            int wood = Player.GetInventory().CountItems("Wood");
+            Assert.True(wood > 0);
             Player.ConsumeResources(P.Databases.Pieces.First(x => x.Id == "woodwall").Piece.m_resources, 0);
-            Assert.Equal(wood, Player.GetInventory().CountItems("$item_wood"));
+            Assert.Equal(wood, Player.GetInventory().CountItems("Wood"));
             Number("BuildDistance", 40f); Number("Rotation", 5f);
             Reflect.Call(Player, "UpdatePlacementGhost", false);
             Assert.Equal(40f, Reflect.Get<float>(Player, "m_maxPlaceDistance"));
@@ -109,19 +113,28 @@ namespace ValheimModMenu.Tests
         public void CraftingKeysForUpgradesStationLevelRepairAndTimer()
         {
             var recipe = ObjectDB.instance.m_recipes.First(x => x.m_item.name == "SwordIron");
-            Assert.False(Player.HaveRequirements(recipe, false, 2));
+            var shield = ObjectDB.instance.m_recipes.First(x => x.m_item.name == "ShieldWood");
+            // Free materials leave the station and its level required.
             Flag("NoUpgradeCost", true);
-            Assert.True(Player.HaveRequirements(recipe, false, 2));
+            Assert.False(Player.HaveRequirements(shield, false, 2));
+            Player.SetCraftingStation(Near<CraftingStation>("piece_workbench"));
+            Assert.False(Player.HaveRequirements(shield, false, 2));
+            Flag("StationLevel", true);
+            Assert.True(Player.HaveRequirements(shield, false, 2));
+            Assert.False(Player.HaveRequirements(shield, false, 1));
+            Flag("NoCraftCost", true);
+            Assert.True(Player.HaveRequirements(shield, false, 1));
             Assert.False(Player.HaveRequirements(recipe, false, 1));
             var gui = InventoryGui.instance;
             var sword = Player.GetInventory().GetAllItems().First(x => x.m_dropPrefab.name == "SwordIron");
             Assert.False((bool)Reflect.Call(gui, "CanRepair", sword));
             Flag("RepairStation", true);
             Assert.True((bool)Reflect.Call(gui, "CanRepair", sword));
-            Flag("NoCraftCost", true); Flag("CraftStation", true); Flag("InstantCraft", true);
-            int swords = Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "SwordIron");
+            Flag("CraftStation", true); Flag("InstantCraft", true);
+            int swords = Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "SwordIron"), wood = Player.GetInventory().CountItems("Wood");
             gui.SelectRecipe(recipe, null); gui.OnCraftPressed(); Host.Frames(1);
             Assert.Equal(swords + 1, Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "SwordIron"));
+            Assert.Equal(wood, Player.GetInventory().CountItems("Wood"));
         }
     }
 }
