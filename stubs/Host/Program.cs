@@ -1,6 +1,6 @@
 // Stand-in host (the game's part): the console program. `ValheimModHost <world.json> <data-folder>` starts the game
 // with the mod loaded and reads commands from standard input, one per line (end of input = quit):
-//   press KEY | click TEXT | type LABEL TEXT | slide LABEL VALUE | frames N | screen | scene [NAME] | quit
+//   press KEY | mouse X Y | click TEXT | type LABEL TEXT | slide LABEL VALUE | frames N | screen | scene [NAME] | quit
 // LABEL may be "double quoted" when it has spaces; TEXT is the rest of the line (quotes optional). # starts a comment.
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ static class Program
         TextWriter output = Console.Out;
         Console.SetOut(TextWriter.Null);
         using var session = new HostSession(args[0], args[1]);
-        output.WriteLine("ValheimModHost: world " + ZNet.World.m_name + " loaded, player " + session.Player.GetPlayerName() + "; commands: press, click, type, slide, frames, screen, scene, quit");
+        output.WriteLine("ValheimModHost: world " + ZNet.World.m_name + " loaded, player " + session.Player.GetPlayerName() + "; commands: press, mouse, click, type, slide, frames, screen, scene, quit");
         string line;
         while ((line = Console.In.ReadLine()) != null)
         {
@@ -32,6 +32,8 @@ static class Program
                 switch (command)
                 {
                     case "press": session.Press(Enum.Parse<KeyCode>(Next(ref rest), true)); break;
+                    // The pointer's screen position (bottom-left origin) for the following frames.
+                    case "mouse": Input.mousePosition = new Vector3(float.Parse(Next(ref rest), CultureInfo.InvariantCulture), float.Parse(Next(ref rest), CultureInfo.InvariantCulture)); break;
                     case "click": matched = session.Click(Unquote(rest)); break;
                     case "type": { string label = Next(ref rest); matched = session.Type(label, Unquote(rest)); break; }
                     case "slide": { string label = Next(ref rest); matched = session.Slide(label, float.Parse(Next(ref rest), CultureInfo.InvariantCulture)); break; }

@@ -176,6 +176,7 @@ public static class WorldFile
         // The local player, with skills, stats and inventory.
         JsonElement pj = Get(root, "player");
         var player = new GameObject("Player").AddComponent<Player>();
+        player.gameObject.AddComponent<PlayerController>();
         player.transform.position = Vec(pj, "pos"); player.transform.rotation = Quaternion.Euler(0, Num(pj, "yaw"), 0);
         player.SetLocalPlayer();
         player.SetPlayerID(pj.GetProperty("id").GetInt64(), Str(pj, "name", "Player"));

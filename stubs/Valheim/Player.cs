@@ -1,5 +1,5 @@
 // Stand-in for Valheim's assembly_valheim: the classes and members the mod calls, holding plain state.
-// The player: Player (stats, modes, food, knowledge, building, guardian power), Skills, SEMan, StatusEffect.
+// The player: Player (stats, modes, food, knowledge, building, guardian power), PlayerController, Skills, SEMan, StatusEffect.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -319,6 +319,22 @@ public partial class Player : Humanoid
         return true;
     }
     void UpdateGuardianPower(float dt) { m_guardianPowerCooldown = Mathf.Max(0f, m_guardianPowerCooldown - dt); }
+}
+
+// The player's controls: each frame, when TakeInput allows it, a press of the left mouse button starts an attack
+// with the equipped weapon.
+public partial class PlayerController : MonoBehaviour
+{
+    Player m_character;
+
+    void Awake() { m_character = GetComponent<Player>(); }
+    void Update()
+    {
+        if (m_character == null || !TakeInput()) return;
+        if (ZInput.GetMouseButtonDown(0)) m_character.StartAttack(null, false);
+    }
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    bool TakeInput() => true;
 }
 
 public partial class Skills : MonoBehaviour

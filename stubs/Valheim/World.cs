@@ -177,6 +177,8 @@ public partial class Minimap : MonoBehaviour
 
     void Awake() { m_instance = this; m_explored = new bool[m_textureSize * m_textureSize]; m_pins = new List<PinData>(); }
     void OnDestroy() { if (m_instance == this) m_instance = null; }
+    // On the large map a press of the middle mouse button goes to the map's middle-click handler.
+    void Update() { if (m_mode == MapMode.Large && ZInput.GetMouseButtonDown(2)) OnMapMiddleClick(null); }
 
     public void SetMapMode(MapMode mode) => m_mode = mode;
     public void ExploreAll() { for (int i = 0; i < m_explored.Length; i++) m_explored[i] = true; }

@@ -50,6 +50,21 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
+        public void M2_OpenMenuAndItsClosingClickKeepTheirClicksFromTheGame()
+        {
+            Player.EquipItem(Player.GetInventory().GetAllItems().First(x => x.m_dropPrefab.name == "SwordIron"), false);
+            Host.Press(KeyCode.Mouse0);
+            Assert.True(Player.InAttack());
+            Host.Frames(30); Host.Press(KeyCode.Insert);
+            Host.Press(KeyCode.Mouse0);
+            Assert.False(Player.InAttack());
+            P.Settings.ToggleKey.Value = KeyCode.Mouse0;
+            Input.mousePosition = new Vector3(1900f, 20f); Host.Press(KeyCode.Mouse0);
+            Assert.False(P.Menu.IsOpen);
+            Assert.False(Player.InAttack());
+        }
+
+        [Fact]
         public void M3_HomeShowsCountsAndHeals()
         {
             Open("HOME");
@@ -224,7 +239,7 @@ namespace ValheimModMenu.Tests
             Assert.Equal(10f, Player.transform.position.x);
             Click("SELECT ON MAP");
             Assert.False(P.Menu.IsOpen);
-            Minimap.instance.OnMapMiddleClick(null); Host.Frames(1);
+            Input.mousePosition = new Vector3(900f, 500f); Host.Press(KeyCode.Mouse2);
             Assert.True(P.Menu.IsOpen);
             Vector3 picked = P.World.PendingMapDestination;
             Confirm("CONFIRM MAP TELEPORT");
