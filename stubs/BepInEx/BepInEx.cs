@@ -28,15 +28,6 @@ namespace BepInEx
         public BepInProcess(string ProcessName) { this.ProcessName = ProcessName; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
-    {
-        [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
-    }
-
     // Folders; the host sets them (defaults under ./BepInEx of the working directory).
     public static class Paths
     {
@@ -52,7 +43,6 @@ namespace BepInEx
         public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
         public string Location { get; internal set; }
-        public override string ToString() => $"{Metadata?.Name} {Metadata?.Version}";
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

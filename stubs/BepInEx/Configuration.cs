@@ -21,7 +21,6 @@ namespace BepInEx.Configuration
             Section = section.Trim(); Key = key.Trim();
         }
         public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
-        public override bool Equals(object obj) => obj is ConfigDefinition d && Equals(d);
         public override int GetHashCode() => (Section.GetHashCode() * 397) ^ Key.GetHashCode();
         public override string ToString() => Section + "." + Key;
     }
@@ -43,7 +42,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -62,21 +60,7 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         public override string ToDescriptionString() => "# Acceptable value range: From " + TomlTypeConverter.ConvertToString(MinValue, typeof(T)) + " to " + TomlTypeConverter.ConvertToString(MaxValue, typeof(T));
-    }
-
-    public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
-    {
-        public virtual T[] AcceptableValues { get; }
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
-        {
-            if (acceptableValues == null || acceptableValues.Length == 0) throw new ArgumentException("At least one acceptable value is needed");
-            AcceptableValues = acceptableValues;
-        }
-        public override object Clamp(object value) => IsValid(value) ? value : AcceptableValues[0];
-        public override bool IsValid(object value) => value is T t && AcceptableValues.Any(x => x.Equals(t));
-        public override string ToDescriptionString() => "# Acceptable values: " + string.Join(", ", AcceptableValues.Select(x => TomlTypeConverter.ConvertToString(x, typeof(T))));
     }
 
     public class SettingChangedEventArgs : EventArgs
@@ -153,10 +137,9 @@ namespace BepInEx.Configuration
             }
         }
         public override object BoxedValue { get => Value; set => Value = (T)value; }
-        public override string ToString() => $"{Definition} = {GetSerializedValue()}";
     }
 
-    public class ConfigFile : IDictionary<ConfigDefinition, ConfigEntryBase>
+    public class ConfigFile
     {
         readonly Dictionary<ConfigDefinition, ConfigEntryBase> m_entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         // Values read from the file that no Bind has claimed yet (kept and written back on Save).
@@ -166,11 +149,10 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public bool GenerateSettingDescriptions { get; set; } = true;
+        public bool GenerateSettingDescriptions { get; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
         public event EventHandler ConfigReloaded;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             if (configPath == null) throw new ArgumentNullException(nameof(configPath));
@@ -199,16 +181,6 @@ namespace BepInEx.Configuration
                 }
                 if (SaveOnConfigSet) Save();
                 return entry;
-            }
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) => TryGetEntry(new ConfigDefinition(section, key), out entry);
-        public bool TryGetEntry<T>(ConfigDefinition definition, out ConfigEntry<T> entry)
-        {
-            lock (m_lock)
-            {
-                entry = m_entries.TryGetValue(definition, out var e) ? e as ConfigEntry<T> : null;
-                return entry != null;
             }
         }
 
@@ -269,25 +241,6 @@ namespace BepInEx.Configuration
             SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntry));
             if (SaveOnConfigSet) Save();
         }
-
-        // IDictionary view of the bound entries.
-        public ConfigEntryBase this[ConfigDefinition key] { get { lock (m_lock) return m_entries[key]; } set => throw new InvalidOperationException("Directly setting a config entry is not supported"); }
-        public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
-        public ICollection<ConfigDefinition> Keys { get { lock (m_lock) return m_entries.Keys.ToList(); } }
-        public ICollection<ConfigEntryBase> Values { get { lock (m_lock) return m_entries.Values.ToList(); } }
-        public int Count { get { lock (m_lock) return m_entries.Count; } }
-        public bool IsReadOnly => false;
-        public bool ContainsKey(ConfigDefinition key) { lock (m_lock) return m_entries.ContainsKey(key); }
-        public bool TryGetValue(ConfigDefinition key, out ConfigEntryBase value) { lock (m_lock) return m_entries.TryGetValue(key, out value); }
-        public bool Remove(ConfigDefinition key) { lock (m_lock) return m_entries.Remove(key); }
-        public void Clear() { lock (m_lock) m_entries.Clear(); }
-        public void Add(ConfigDefinition key, ConfigEntryBase value) => throw new InvalidOperationException("Directly adding a config entry is not supported");
-        public void Add(KeyValuePair<ConfigDefinition, ConfigEntryBase> item) => Add(item.Key, item.Value);
-        public bool Contains(KeyValuePair<ConfigDefinition, ConfigEntryBase> item) { lock (m_lock) return ((ICollection<KeyValuePair<ConfigDefinition, ConfigEntryBase>>)m_entries).Contains(item); }
-        public bool Remove(KeyValuePair<ConfigDefinition, ConfigEntryBase> item) { lock (m_lock) return ((ICollection<KeyValuePair<ConfigDefinition, ConfigEntryBase>>)m_entries).Remove(item); }
-        public void CopyTo(KeyValuePair<ConfigDefinition, ConfigEntryBase>[] array, int arrayIndex) { lock (m_lock) ((ICollection<KeyValuePair<ConfigDefinition, ConfigEntryBase>>)m_entries).CopyTo(array, arrayIndex); }
-        public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() { lock (m_lock) return m_entries.ToList().GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     // Text form of config values: invariant-culture numbers, lower-case booleans, enums by name, escaped strings.
@@ -315,7 +268,6 @@ namespace BepInEx.Configuration
             if (s_numeric.Contains(valueType)) return Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
             throw new InvalidOperationException($"Cannot convert to type {valueType}");
         }
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
 
         static string Escape(string s) => s.Replace("\\", @"\\").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t").Replace("\"", "\\\"");
         static string Unescape(string s)

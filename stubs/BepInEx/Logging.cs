@@ -14,12 +14,10 @@ namespace BepInEx.Logging
         public LogLevel Level { get; }
         public ILogSource Source { get; }
         public LogEventArgs(object data, LogLevel level, ILogSource source) { Data = data; Level = level; Source = source; }
-        public override string ToString() => $"[{Level,-7}:{Source.SourceName,10}] {Data}";
     }
 
-    public interface ILogSource : IDisposable
+    public interface ILogSource
     {
-        string SourceName { get; }
         event EventHandler<LogEventArgs> LogEvent;
     }
 
@@ -29,8 +27,6 @@ namespace BepInEx.Logging
         readonly List<string> m_lines = new List<string>();
         public string SourceName { get; }
         public event EventHandler<LogEventArgs> LogEvent;
-        // This source's newest lines (at most 50), oldest first.
-        public IReadOnlyList<string> Lines => m_lines;
 
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
@@ -46,13 +42,8 @@ namespace BepInEx.Logging
         static int LowestBit(int v) { int i = 0; while (i < 31 && (v & (1 << i)) == 0) i++; return i; }
         internal static void Add(List<string> list, string line) { list.Add(line); if (list.Count > Keep) list.RemoveRange(0, list.Count - Keep); }
 
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-        public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
-        public void Dispose() => Logger.Sources.Remove(this);
     }
 
     public static class Logger

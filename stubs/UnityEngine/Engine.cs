@@ -1,7 +1,7 @@
 // Stand-in for assorted Unity engine services (Screen, Cursor, Application, Camera, Physics, Rigidbody,
-// Collider, ParticleSystem, Resources, textures, sprites, fonts, Matrix4x4, JsonUtility, Random) used by the
+// Collider, ParticleSystem, Resources, textures, sprites, fonts, Matrix4x4, JsonUtility) used by the
 // mod and the game stand-in under the stand-in host. Behaviour is plain and observable; the host sets the
-// screen size, the ground height for ray casts and the camera transform.
+// ground height for ray casts and the camera transform.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,14 +9,11 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    // The host may set width/height (real Unity only reads them).
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static float dpi => 96f;
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -27,20 +24,13 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
-
     public static class Application
     {
         public static string unityVersion => "6000.0 stand-in";
         public static string version { get; set; } = "0.0.0";
         public static string productName { get; set; } = "Valheim";
-        public static bool isPlaying => true;
-        public static bool isBatchMode => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string persistentDataPath { get; set; } = System.IO.Path.GetTempPath();
         public static int targetFrameRate { get; set; } = -1;
-        public static bool QuitRequested { get; private set; }
-        public static void Quit() => QuitRequested = true;
     }
 
     public sealed class Camera : Behaviour
@@ -51,7 +41,6 @@ namespace UnityEngine
 
         // The first enabled camera on an active object tagged "MainCamera".
         public static Camera main => Registry.OfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera"));
-        public static Camera[] allCameras => Registry.OfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
 
         // Pinhole projection: x/y in pixels from the bottom-left, z = depth along the camera's forward
         // (z <= 0 means the point is behind the camera).
@@ -72,15 +61,13 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     // Ray casts hit one flat, infinite ground plane (hit from above only) on layer GroundLayer.
     public static class Physics
     {
         public static float GroundHeight { get; set; } = 0f;   // stand-in: the host sets the ground height
-        public static int GroundLayer { get; set; } = 0;       // stand-in: layer of the ground ("Default")
+        public static int GroundLayer { get; } = 0;       // stand-in: layer of the ground ("Default")
         public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = ~0;
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
@@ -110,8 +97,6 @@ namespace UnityEngine
             hitInfo = new RaycastHit { point = origin + d * t, normal = Vector3.up, distance = t, collider = g };
             return true;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, q);
     }
 
     // Layer names: Unity's built-in ones plus names the game uses, at fixed stand-in indices.
@@ -125,12 +110,7 @@ namespace UnityEngine
                 "character_ghost", "hitbox", "character_noenv", "vehicle", "", "", "smoke", "viewblock", "WaterVolume", "", "pathblocker", "blocker", "", "" };
             for (int i = 0; i < 32; i++) s_names[i] = known[i];
         }
-        int m_mask;
-        public int value { get => m_mask; set => m_mask = value; }
-        public static implicit operator int(LayerMask m) => m.m_mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { m_mask = i };
         public static int NameToLayer(string layerName) => Array.IndexOf(s_names, layerName) is var i && i >= 0 && layerName != "" ? i : -1;
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -143,31 +123,19 @@ namespace UnityEngine
     {
         public bool detectCollisions { get; set; } = true;
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => position = p;
-        public void MoveRotation(Quaternion q) => rotation = q;
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
     public class MeshCollider : Collider { }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; } = true;
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Clear() { }
     }
 
     // Animation playback rate and parameters (no clips are played).
@@ -175,33 +143,23 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
         public float speed { get; set; } = 1f;
-        public void SetBool(string name, bool value) => m_parameters[name] = value;
-        public bool GetBool(string name) => m_parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => m_parameters[name] = value;
-        public float GetFloat(string name) => m_parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetTrigger(string name) => m_parameters[name] = true;
-        public void ResetTrigger(string name) => m_parameters.Remove(name);
     }
 
     public static class Resources
     {
         // Unlike FindObjectsOfType, includes inactive objects and assets.
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Registry.OfType<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.Registry.Where(type.IsInstanceOfType).ToArray();
-        public static void UnloadUnusedAssets() { }
     }
 
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -209,30 +167,21 @@ namespace UnityEngine
         Color[] m_pixels;
         public TextureFormat format { get; }
         public int AppliedCount { get; private set; } // stand-in: how many times Apply ran
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width; this.height = height; format = textureFormat;
             m_pixels = Enumerable.Repeat(new Color(1, 1, 1, 1), Math.Max(0, width * height)).ToArray();
         }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) => m_pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixels(Color[] colors) { if (colors.Length == m_pixels.Length) colors.CopyTo(m_pixels, 0); }
-        public Color[] GetPixels() => (Color[])m_pixels.Clone();
         public void Apply() => AppliedCount++;
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => AppliedCount++;
     }
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
+        public Texture2D texture { get; }
+        public Rect rect { get; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
     }
 
     public sealed class Font : Object
@@ -240,11 +189,8 @@ namespace UnityEngine
         public string[] fontNames { get; set; } = new string[0];
         public int fontSize { get; private set; }
         public Font() { }
-        public Font(string name) { this.name = name; fontNames = new[] { name }; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => CreateDynamicFontFromOSFont(new[] { fontname }, size);
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) =>
             new Font { name = fontnames.FirstOrDefault() ?? "", fontNames = fontnames.ToArray(), fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new[] { "Arial", "Segoe UI", "DejaVu Sans" };
     }
 
     [Serializable]
@@ -299,10 +245,6 @@ namespace UnityEngine
                 }
             return r;
         }
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { for (int i = 0; i < 16; i++) if (a[i] != b[i]) return false; return true; }
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);
-        public override bool Equals(object o) => o is Matrix4x4 m && this == m;
-        public override int GetHashCode() { int h = 0; for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode(); return h; }
 
         public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
         public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1 };
@@ -313,17 +255,8 @@ namespace UnityEngine
         }
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            var v = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w != 0 && w != 1 ? v / w : v;
-        }
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-        public Vector3 lossyScale => new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude);
 
         // Gauss-Jordan inverse; a singular matrix gives zero.
         public Matrix4x4 inverse
@@ -352,14 +285,12 @@ namespace UnityEngine
                 return m;
             }
         }
-        public override string ToString() => $"{m00:F5}\t{m01:F5}\t{m02:F5}\t{m03:F5}\n{m10:F5}\t{m11:F5}\t{m12:F5}\t{m13:F5}\n{m20:F5}\t{m21:F5}\t{m22:F5}\t{m23:F5}\n{m30:F5}\t{m31:F5}\t{m32:F5}\t{m33:F5}\n";
     }
 
     // Hands on to System.Text.Json with public fields included (Unity serialises public fields).
     public static class JsonUtility
     {
         static JsonSerializerOptions Options(bool pretty) => new JsonSerializerOptions { IncludeFields = true, WriteIndented = pretty };
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), Options(prettyPrint));
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
@@ -368,19 +299,6 @@ namespace UnityEngine
             try { return JsonSerializer.Deserialize(json, type, Options(false)); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
-    }
-
-    public static class Random
-    {
-        static System.Random s_rng = new System.Random(12345);
-        public static void InitState(int seed) => s_rng = new System.Random(seed);
-        public static float value => (float)s_rng.NextDouble();
-        public static float Range(float min, float max) => min + (float)s_rng.NextDouble() * (max - min);
-        public static int Range(int min, int max) => max <= min ? min : s_rng.Next(min, max);
-        public static Vector2 insideUnitCircle { get { var a = value * Mathf.PI * 2; var r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
-        public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; } }
-        public static Vector3 onUnitSphere => insideUnitSphere.normalized;
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 
     // Marks a non-public field for serialisation.

@@ -21,23 +21,13 @@ namespace UnityEngine
     public enum TextClipping { Overflow = 0, Clip = 1 }
     public enum ImagePosition { ImageLeft = 0, ImageAbove = 1, ImageOnly = 2, TextOnly = 3 }
 
-    public class ExitGUIException : Exception { public ExitGUIException() : base("ExitGUI") { } }
+    public class ExitGUIException : Exception { }
 
     public sealed class Event
     {
         Vector2? m_mouse;
         public static Event current { get; set; }
         public EventType type { get; set; } = EventType.Repaint;
-        public EventType rawType => type;
-        public KeyCode keyCode { get; set; }
-        public char character { get; set; }
-        public int button { get; set; }
-        public bool shift { get; set; }
-        public bool control { get; set; }
-        public bool alt { get; set; }
-        public Vector2 delta { get; set; }
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type <= EventType.MouseDrag;
         // The pointer in the current GUI space: screen pixels (top-left origin) through the inverse GUI.matrix,
         // relative to the window being drawn.
         public Vector2 mousePosition
@@ -49,25 +39,17 @@ namespace UnityEngine
                 Vector2 p = GUI.matrix.inverse.MultiplyPoint3x4(screen);
                 return p - GUIState.WindowOrigin;
             }
-            set => m_mouse = value;
         }
-        public void Use() => type = EventType.Used;
     }
 
     public class GUIContent
     {
         public string text { get; set; } = "";
         public string tooltip { get; set; } = "";
-        public Texture image { get; set; }
+        public Texture image { get; }
         public static readonly GUIContent none = new GUIContent("");
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
         public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip ?? ""; }
-        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
-        public GUIContent(string text, Texture image, string tooltip) { this.text = text ?? ""; this.image = image; this.tooltip = tooltip ?? ""; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(GUIContent src) { text = src.text; tooltip = src.tooltip; image = src.image; }
-        public override string ToString() => text;
     }
 
     public class GUIStyleState
@@ -122,9 +104,6 @@ namespace UnityEngine
         static RectOffset Copy(RectOffset r) => new RectOffset(r.left, r.right, r.top, r.bottom);
         object ICloneableStandIn.CloneStandIn() => new GUIStyle(this);
 
-        public static GUIStyle none => new GUIStyle();
-        public static implicit operator GUIStyle(string styleName) => GUI.skin.GetStyle(styleName);
-
         // Plain text metrics: each character is 0.55 em wide, a line is 1.25 em high (em = fontSize, 13 when unset).
         float Em => fontSize > 0 ? fontSize : (font != null && font.fontSize > 0 ? font.fontSize : 13);
         public float lineHeight => (float)Math.Round(Em * 1.25f);
@@ -149,8 +128,6 @@ namespace UnityEngine
             }
             return count * lineHeight + padding.vertical;
         }
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) { minWidth = maxWidth = CalcSize(content).x; }
-        public override string ToString() => name;
     }
 
     public sealed class GUISkin : ScriptableObject
@@ -173,26 +150,16 @@ namespace UnityEngine
             m_horizontalSlider.fixedHeight = 12; m_horizontalSliderThumb.fixedHeight = 12; m_horizontalSliderThumb.fixedWidth = 12;
         }
         public Font font { get => m_font; set => m_font = value; }
-        public GUIStyle box { get => m_box; set => m_box = value; }
-        public GUIStyle button { get => m_button; set => m_button = value; }
-        public GUIStyle toggle { get => m_toggle; set => m_toggle = value; }
-        public GUIStyle label { get => m_label; set => m_label = value; }
-        public GUIStyle textField { get => m_textField; set => m_textField = value; }
-        public GUIStyle textArea { get => m_textArea; set => m_textArea = value; }
-        public GUIStyle window { get => m_window; set => m_window = value; }
-        public GUIStyle horizontalSlider { get => m_horizontalSlider; set => m_horizontalSlider = value; }
-        public GUIStyle horizontalSliderThumb { get => m_horizontalSliderThumb; set => m_horizontalSliderThumb = value; }
-        public GUIStyle verticalSlider { get => m_verticalSlider; set => m_verticalSlider = value; }
-        public GUIStyle verticalSliderThumb { get => m_verticalSliderThumb; set => m_verticalSliderThumb = value; }
-        public GUIStyle horizontalScrollbar { get => m_horizontalScrollbar; set => m_horizontalScrollbar = value; }
-        public GUIStyle horizontalScrollbarThumb { get => m_horizontalScrollbarThumb; set => m_horizontalScrollbarThumb = value; }
-        public GUIStyle verticalScrollbar { get => m_verticalScrollbar; set => m_verticalScrollbar = value; }
-        public GUIStyle verticalScrollbarThumb { get => m_verticalScrollbarThumb; set => m_verticalScrollbarThumb = value; }
-        public GUIStyle scrollView { get => m_scrollView; set => m_scrollView = value; }
-        IEnumerable<GUIStyle> All => new[] { box, button, toggle, label, textField, textArea, window, horizontalSlider, horizontalSliderThumb,
-            verticalSlider, verticalSliderThumb, horizontalScrollbar, horizontalScrollbarThumb, verticalScrollbar, verticalScrollbarThumb, scrollView };
-        public GUIStyle FindStyle(string styleName) => All.FirstOrDefault(st => st != null && string.Equals(st.name, styleName, StringComparison.OrdinalIgnoreCase));
-        public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? GUIStyle.none;
+        public GUIStyle box { get => m_box; }
+        public GUIStyle button { get => m_button; }
+        public GUIStyle toggle { get => m_toggle; }
+        public GUIStyle label { get => m_label; }
+        public GUIStyle textField { get => m_textField; }
+        public GUIStyle textArea { get => m_textArea; }
+        public GUIStyle window { get => m_window; }
+        public GUIStyle horizontalSlider { get => m_horizontalSlider; }
+        public GUIStyle horizontalSliderThumb { get => m_horizontalSliderThumb; }
+        public GUIStyle verticalScrollbarThumb { get => m_verticalScrollbarThumb; }
     }
 
     public sealed class GUILayoutOption
@@ -307,14 +274,12 @@ namespace UnityEngine
 
         public static bool InPass { get; private set; }
         public static int PassCount { get; private set; }
-        // The lines of the last finished pass (during a pass, the lines so far are in CurrentLines).
+        // The lines of the last finished pass.
         public static IReadOnlyList<string> Lines => s_last;
-        public static IReadOnlyList<string> CurrentLines => s_lines;
         // Requests of the last pass that found no enabled control, with a reason.
         public static IReadOnlyList<string> Unmatched => s_unmatched;
         // False when a Click of the last pass matched no enabled button or toggle.
         public static bool LastClickMatched { get; private set; } = true;
-        public static IReadOnlyList<string> Pending => s_queued.Select(r => r.ToString()).ToList();
 
         // Texts may end with '*' to match by prefix.
         public static void Click(string text) => s_queued.Add(new Request { kind = "click", target = text ?? "" });
@@ -447,39 +412,29 @@ namespace UnityEngine
         public static Color backgroundColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
-        public static int depth { get; set; }
         // The tooltip of the last control drawn under the pointer in this pass.
-        public static string tooltip { get => GUIState.HoverTooltip; set => GUIState.HoverTooltip = value ?? ""; }
+        public static string tooltip { get => GUIState.HoverTooltip; }
 
         static GUIContent C(string text) => new GUIContent(text);
 
-        public static void Label(Rect position, string text) => Label(position, C(text), skin.label);
-        public static void Label(Rect position, GUIContent content) => Label(position, content, skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => Label(position, C(text), style);
         public static void Label(Rect position, GUIContent content, GUIStyle style)
         {
             GUIState.NoteHover(position, content);
             GUIHost.OnLabel((style ?? skin.label).Visible(content?.text));
         }
-        public static void Box(Rect position, string text) => Box(position, C(text), skin.box);
-        public static void Box(Rect position, GUIContent content) => Box(position, content, skin.box);
         public static void Box(Rect position, string text, GUIStyle style) => Box(position, C(text), style);
         public static void Box(Rect position, GUIContent content, GUIStyle style)
         {
             GUIState.NoteHover(position, content);
             GUIHost.Record("| " + (style ?? skin.box).Visible(content?.text) + " |");
         }
-        public static bool Button(Rect position, string text) => Button(position, C(text), skin.button);
-        public static bool Button(Rect position, GUIContent content) => Button(position, content, skin.button);
-        public static bool Button(Rect position, string text, GUIStyle style) => Button(position, C(text), style);
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
             GUIState.TakeControlName(); GUIState.NoteHover(position, content);
             var text = (style ?? skin.button).Visible(content?.text);
             return GUIHost.OnButton(text, "[" + text + "]");
         }
-        public static bool Toggle(Rect position, bool value, string text) => Toggle(position, value, C(text), skin.toggle);
-        public static bool Toggle(Rect position, bool value, GUIContent content) => Toggle(position, value, content, skin.toggle);
         public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
         {
             GUIState.TakeControlName(); GUIState.NoteHover(position, content);
@@ -487,8 +442,6 @@ namespace UnityEngine
             if (result != value) changed = true;
             return result;
         }
-        public static string TextField(Rect position, string text) => TextField(position, text, -1, skin.textField);
-        public static string TextField(Rect position, string text, int maxLength) => TextField(position, text, maxLength, skin.textField);
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
             GUIState.TakeControlName();
@@ -505,19 +458,11 @@ namespace UnityEngine
         }
 
         public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend = true, float imageAspect = 0) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { }
 
         public delegate void WindowFunction(int id);
 
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => Window(id, clientRect, func, C(text), skin.window);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) => Window(id, clientRect, func, C(text), style);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => Window(id, clientRect, func, content, skin.window);
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) => DoWindow("window", id, clientRect, func, content, style);
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) => ModalWindow(id, clientRect, func, C(text), skin.window);
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) => ModalWindow(id, clientRect, func, C(text), style);
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, GUIContent content) => ModalWindow(id, clientRect, func, content, skin.window);
         public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) => DoWindow("modal", id, clientRect, func, content, style);
 
         // The window function runs at once, with layout in the window's own coordinates (padding inside).
@@ -540,14 +485,10 @@ namespace UnityEngine
             }
             return rect;
         }
-        public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
-        public static void BringWindowToFront(int windowID) { }
-        public static void FocusWindow(int windowID) { }
 
         public static void SetNextControlName(string name) => GUIState.NextControlName = name;
         public static void FocusControl(string name) => GUIState.FocusedControl = name ?? "";
-        public static string GetNameOfFocusedControl() => GUIState.FocusedControl;
     }
 
     public static class GUILayout
@@ -560,9 +501,7 @@ namespace UnityEngine
         public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption(GUILayoutOption.Kind.MinWidth, minWidth);
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption(GUILayoutOption.Kind.MaxWidth, maxWidth);
         public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption(GUILayoutOption.Kind.MinHeight, minHeight);
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption(GUILayoutOption.Kind.MaxHeight, maxHeight);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandWidth, expand ? 1 : 0);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandHeight, expand ? 1 : 0);
 
         public static void Label(string text, params GUILayoutOption[] options) => Label(C(text), Skin.label, options);
         public static void Label(GUIContent content, params GUILayoutOption[] options) => Label(content, Skin.label, options);
@@ -574,25 +513,14 @@ namespace UnityEngine
             if (!HasOption(options, GUILayoutOption.Kind.Height)) { r.height = style.wordWrap ? style.CalcHeight(content, r.width) : style.CalcSize(content).y; FixLast(r); }
             GUI.Label(r, content, style);
         }
-        public static void Box(string text, params GUILayoutOption[] options) => Box(C(text), Skin.box, options);
-        public static void Box(GUIContent content, params GUILayoutOption[] options) => Box(content, Skin.box, options);
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) => Box(C(text), style, options);
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
-        {
-            style = style ?? Skin.box;
-            GUI.Box(GUIState.Place(style.CalcSize(content), style.stretchWidth, options), content, style);
-        }
         public static bool Button(string text, params GUILayoutOption[] options) => Button(C(text), Skin.button, options);
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => Button(content, Skin.button, options);
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => Button(C(text), style, options);
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             style = style ?? Skin.button;
             return GUI.Button(GUIState.Place(style.CalcSize(content), style.stretchWidth, options), content, style);
         }
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => Toggle(value, C(text), Skin.toggle, options);
         public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) => Toggle(value, content, Skin.toggle, options);
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => Toggle(value, C(text), style, options);
         public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             style = style ?? Skin.toggle;
@@ -600,14 +528,12 @@ namespace UnityEngine
         }
         public static string TextField(string text, params GUILayoutOption[] options) => TextField(text, -1, Skin.textField, options);
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) => TextField(text, maxLength, Skin.textField, options);
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => TextField(text, -1, style, options);
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options)
         {
             style = style ?? Skin.textField;
             var r = GUIState.Place(style.CalcSize(C(text)), true, options);
             return GUI.TextField(r, text, maxLength, style);
         }
-        public static string TextArea(string text, params GUILayoutOption[] options) => TextField(text, -1, Skin.textArea, options);
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) =>
             HorizontalSlider(value, leftValue, rightValue, Skin.horizontalSlider, Skin.horizontalSliderThumb, options);
         public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options)
@@ -624,15 +550,11 @@ namespace UnityEngine
         public static void FlexibleSpace() { }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) => GUIState.BeginGroup(true, false, null, options);
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => GUIState.BeginGroup(true, false, style, options);
         public static void EndHorizontal() => GUIState.EndGroup(null);
         public static void BeginVertical(params GUILayoutOption[] options) => GUIState.BeginGroup(false, false, null, options);
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => GUIState.BeginGroup(false, false, style, options);
         public static void EndVertical() => GUIState.EndGroup(null);
 
-        // Scroll views lay their content out unscrolled and hand the scroll position back unchanged.
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { GUIState.BeginGroup(false, true, null, options); return scrollPosition; }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { GUIState.BeginGroup(false, true, style, options); return scrollPosition; }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options)
         { GUIState.BeginGroup(false, true, null, options); return scrollPosition; }
         public static void EndScrollView() => GUIState.EndGroup(null);
@@ -650,32 +572,21 @@ namespace UnityEngine
 
     public static class GUILayoutUtility
     {
-        public static Rect GetRect(float width, float height) => GUIState.Place(new Vector2(width, height), false, null);
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => GUIState.Place(new Vector2(width, height), false, options);
-        public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options) => GUIState.Place(new Vector2(width, height), false, options);
-        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIState.Place(style.CalcSize(content), false, options);
         public static Rect GetLastRect() => GUIState.LastRect;
     }
 
     public static class GUIUtility
     {
-        // The host may set hotControl (non-zero while a control is being dragged).
-        public static int hotControl { get; set; }
+        // Non-zero while a control is being dragged.
+        public static int hotControl { get; }
         public static int keyboardControl { get; set; }
         // An in-memory clipboard.
         public static string systemCopyBuffer { get; set; } = "";
-        public static void ExitGUI() => throw new ExitGUIException();
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
             var p = new Vector3(pivotPoint.x, pivotPoint.y, 0);
             GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Rotate(Quaternion.Euler(0, 0, angle)) * Matrix4x4.Translate(-p) * GUI.matrix;
         }
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-        {
-            var p = new Vector3(pivotPoint.x, pivotPoint.y, 0);
-            GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Scale(new Vector3(scale.x, scale.y, 1)) * Matrix4x4.Translate(-p) * GUI.matrix;
-        }
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => (Vector2)GUI.matrix.MultiplyPoint3x4(guiPoint + GUIState.WindowOrigin);
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenPoint) - GUIState.WindowOrigin;
     }
 }

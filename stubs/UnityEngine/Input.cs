@@ -1,5 +1,5 @@
 // Stand-in for Unity's legacy input manager (UnityEngine.Input) under the stand-in host: the host holds keys
-// with Input.SetKey and advances frames with Time.Step; GetKeyDown/GetKeyUp are true only in the frame of the change.
+// with Input.SetKey and advances frames with Time.Step; GetKeyDown is true only in the frame of the change.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,10 +13,7 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
         public static string inputString { get; set; } = "";
-        public static bool anyKey => s_frameHeld.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
 
         // Stand-in only: press (held=true) or release a key; takes effect from the next Time.Step frame.
         public static void SetKey(KeyCode key, bool held)
@@ -25,7 +22,6 @@ namespace UnityEngine
         }
         // Stand-in only: release every key.
         public static void ReleaseAll() => s_held.Clear();
-        public static void SetAxis(string name, float value) => s_axes[name] = value;
 
         internal static void NewFrame()
         {
@@ -38,11 +34,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => s_frameHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
 }

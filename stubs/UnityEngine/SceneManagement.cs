@@ -5,21 +5,10 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal int m_handle;
         internal string m_name;
-        public string name => m_name ?? "";
-        public int handle => m_handle;
-        public bool IsValid() => m_handle != 0;
-        public bool isLoaded => m_handle != 0;
-        public int buildIndex => -1;
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
-        public bool Equals(Scene o) => m_handle == o.m_handle;
-        public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => m_handle;
-        public override string ToString() => name;
     }
 
     public enum LoadSceneMode { Single = 0, Additive = 1 }
@@ -31,9 +20,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, Scene> activeSceneChanged;
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        public static Scene GetActiveScene() => s_active;
-        public static int sceneCount => 1;
 
         // Host-facing: switch the active scene to a new one named `sceneName` and raise the events.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);

@@ -40,8 +40,6 @@ public partial class Piece : MonoBehaviour
         m_nview.GetZDO().Set(ZDOVars.s_creator, uid);
     }
     public long GetCreator() => m_creator;
-    public PlatformUserID GetCreatorPlatformUserID() => m_creatorPlatformUserID;
-    public bool IsPlacedByPlayer() => GetCreator() != 0L;
 }
 
 public partial class PieceTable : MonoBehaviour
@@ -57,7 +55,6 @@ public partial class PieceTable : MonoBehaviour
         m_availablePieces = m_pieces.Where(p => p != null).Select(p => p.GetComponent<Piece>())
             .Where(p => p != null && knownRecipes.Contains(p.m_name)).ToList();
     }
-    public List<Piece> GetAvailablePieces() => m_availablePieces;
     public Piece GetSelectedPiece() => m_selectedPiece;
     public void SetSelectedPiece(Piece piece) => m_selectedPiece = piece;
 }
@@ -80,7 +77,6 @@ public partial class CraftingStation : MonoBehaviour
     static readonly List<CraftingStation> s_allStations = new List<CraftingStation>();
     public string m_name = "";
     public float m_rangeBuild = 10f;
-    public bool m_showBasicRecipies;
 
     void Awake() { s_allStations.Add(this); }
     void OnDestroy() { s_allStations.Remove(this); }
@@ -112,7 +108,6 @@ public partial class InventoryGui : MonoBehaviour
     // Chooses what the craft button makes: a new item (upgradeItem null) or an upgrade of a carried item.
     public void SelectRecipe(Recipe recipe, ItemDrop.ItemData upgradeItem) => m_selectedRecipe = new KeyValuePair<Recipe, ItemDrop.ItemData>(recipe, upgradeItem);
     public void OnCraftPressed() { if (m_selectedRecipe.Key != null) m_craftTimer = 0f; }
-    public bool IsCrafting() => m_craftTimer >= 0f;
     // The craft timer runs to m_craftDuration, then the recipe is crafted once.
     [MethodImpl(MethodImplOptions.NoInlining)]
     void UpdateRecipe(Player player, float dt)
@@ -159,12 +154,6 @@ public partial class InventoryGui : MonoBehaviour
                        (recipe.m_repairStation != null && recipe.m_repairStation.m_name == station.m_name);
         return matches && Mathf.Min(station.GetLevel(), 4) >= item.m_quality;
     }
-    public bool RepairOneItem(ItemDrop.ItemData item)
-    {
-        if (!CanRepair(item) || item.m_durability >= item.GetMaxDurability()) return false;
-        item.m_durability = item.GetMaxDurability();
-        return true;
-    }
 }
 
 public partial class WearNTear : MonoBehaviour
@@ -197,7 +186,6 @@ public partial class WearNTear : MonoBehaviour
         if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set(ZDOVars.s_support, m_support);
     }
     float GetMaxSupport() { GetMaterialProperties(out float maxSupport, out _, out _, out _); return maxSupport; }
-    public float GetSupport() => m_support;
     public bool HaveSupport() { GetMaterialProperties(out _, out float minSupport, out _, out _); return m_support >= minSupport; }
     void GetMaterialProperties(out float maxSupport, out float minSupport, out float horizontalLoss, out float verticalLoss)
     {
@@ -214,7 +202,6 @@ public partial class WearNTear : MonoBehaviour
     }
 
     public float GetHealth() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) : m_health;
-    public float GetHealthPercentage() => m_health > 0f ? Mathf.Clamp01(GetHealth() / m_health) : 0f;
     // Lowers the stored health; at zero the piece is destroyed. False when it was already broken.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool ApplyDamage(float damage, HitData hitData = null)
@@ -259,7 +246,6 @@ public partial class Ship : MonoBehaviour
         }
     }
     public bool IsPlayerInBoat(Player player) => m_players.Contains(player);
-    public bool HasPlayerOnboard() => m_players.Count > 0;
     public static Ship GetLocalShip() => Player.m_localPlayer == null ? null : s_currentShips.FirstOrDefault(s => s != null && s.IsPlayerInBoat(Player.m_localPlayer));
 }
 public partial class Projectile : MonoBehaviour { }
@@ -275,7 +261,6 @@ public partial class Pickable : MonoBehaviour
     public int m_amount = 1;
     ZNetView m_nview;
     void Awake() { m_nview = this.NetView(); }
-    public bool CanBePicked() => m_nview != null && m_nview.IsValid() && !m_nview.GetZDO().GetBool(ZDOVars.s_picked);
 }
 
 public partial class Container : MonoBehaviour
@@ -284,7 +269,6 @@ public partial class Container : MonoBehaviour
     public int m_width = 3, m_height = 2;
     Inventory m_inventory;
     void Awake() { this.NetView(); m_inventory = new Inventory(m_name, null, m_width, m_height); }
-    public Inventory GetInventory() => m_inventory;
 }
 
 public partial class TeleportWorld : MonoBehaviour
@@ -308,7 +292,6 @@ public partial class Fireplace : MonoBehaviour
         m_nview.GetZDO().Set(ZDOVars.s_fuel, Mathf.Max(0f, GetFuel() - Time.deltaTime / m_secPerFuel));
     }
     public float GetFuel() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, m_startFuel) : 0f;
-    public bool IsBurning() => GetFuel() > 0f;
 }
 
 public partial class Fermenter : MonoBehaviour
@@ -378,7 +361,6 @@ public partial class Plant : MonoBehaviour
         m_status = generator != null && m_biome != Heightmap.Biome.None && (generator.GetBiome(transform.position) & m_biome) == Heightmap.Biome.None
             ? Status.WrongBiome : Status.Healthy;
     }
-    public Status GetStatus() => m_status;
     void Grow()
     {
         if (m_grownPrefabs.Length == 0 || m_grownPrefabs[0] == null) return;

@@ -18,7 +18,6 @@ public partial class HitData
             m_damage *= multiplier; m_blunt *= multiplier; m_slash *= multiplier; m_pierce *= multiplier; m_chop *= multiplier;
             m_pickaxe *= multiplier; m_fire *= multiplier; m_frost *= multiplier; m_lightning *= multiplier; m_poison *= multiplier; m_spirit *= multiplier;
         }
-        public DamageTypes Clone() => this;
         public void Add(DamageTypes other, int multiplier = 1)
         {
             m_damage += other.m_damage * multiplier; m_blunt += other.m_blunt * multiplier; m_slash += other.m_slash * multiplier;
@@ -141,8 +140,6 @@ public partial class Character : MonoBehaviour
     public bool IsStaggering() => m_staggerTimer > 0f;
     protected virtual bool BlockAttack(HitData hit, Character attacker) => false;
     public virtual bool IsBlocking() => m_blocking;
-    // Raising a guard starts the timed-block (parry) window.
-    public void SetBlocking(bool blocking) { if (blocking && !m_blocking) m_blockTimer = 0f; m_blocking = blocking; }
     public virtual bool IsEncumbered() => false;
     public virtual bool IsDead() => Zdo != null && Zdo.GetBool(ZDOVars.s_dead);
     public virtual bool IsPlayer() => false;
@@ -211,7 +208,6 @@ public partial class Humanoid : Character
         return duration <= 0f ? 1f : Mathf.Clamp01(m_attackDrawTime / duration);
     }
     public bool InAttack() => m_currentAttack != null;
-    public Attack GetCurrentAttack() => m_currentAttack;
     // Starts the current weapon's primary or secondary attack unless one is running or the attack cannot start.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool StartAttack(Character target, bool secondaryAttack)
@@ -247,8 +243,6 @@ public partial class Humanoid : Character
     }
 
     public Inventory GetInventory() => m_inventory;
-    public ItemDrop.ItemData GetRightItem() => m_rightItem;
-    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
     public bool IsItemEquiped(ItemDrop.ItemData item) => item != null &&
         (item == m_rightItem || item == m_leftItem || item == m_chestItem || item == m_legItem || item == m_helmetItem ||
          item == m_shoulderItem || item == m_utilityItem || item == m_trinketItem || item == m_ammoItem);
@@ -332,7 +326,6 @@ public partial class Attack
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetAttackStamina() => m_attackStamina;
     public float GetAttackEitr() => m_attackEitr;
-    public ItemDrop.ItemData GetWeapon() => m_weapon;
     // Pays the attack's stamina and eitr (and one unit of ammunition for weapons that use it) up front;
     // fails when the character cannot.
     public bool Start(Humanoid character, Rigidbody body, ItemDrop.ItemData weapon, Attack previousAttack, float timeSinceLastAttack, float attackDrawPercentage)
@@ -482,7 +475,6 @@ public partial class Tameable : MonoBehaviour
         m_nview.GetZDO().Set(ZDOVars.s_tameTimeLeft, Mathf.Max(0f, GetRemainingTime() - time));
     }
     float GetRemainingTime() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(ZDOVars.s_tameTimeLeft, m_tamingTime) : 0f;
-    public int GetTameness() => (int)((1f - Mathf.Clamp01(GetRemainingTime() / m_tamingTime)) * 100f);
     public bool IsTamed() => m_character != null && m_character.IsTamed();
     public void Tame()
     {
@@ -525,6 +517,5 @@ public partial class Procreation : MonoBehaviour
             if (m_offspring != null) Instantiate(m_offspring, transform.position + transform.forward * 2f, Quaternion.identity);
         }
     }
-    public bool IsPregnant() => m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetLong(ZDOVars.s_pregnant) != 0L;
     static string PrefabName(GameObject go) => go.name.Replace("(Clone)", "").Trim();
 }

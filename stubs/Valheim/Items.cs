@@ -15,9 +15,7 @@ public partial struct Vector2i : IEquatable<Vector2i>
     public static bool operator ==(Vector2i a, Vector2i b) => a.x == b.x && a.y == b.y;
     public static bool operator !=(Vector2i a, Vector2i b) => !(a == b);
     public bool Equals(Vector2i other) => this == other;
-    public override bool Equals(object obj) => obj is Vector2i v && this == v;
     public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 8);
-    public override string ToString() => x + "," + y;
 }
 
 public partial class ItemDrop : MonoBehaviour
@@ -120,7 +118,6 @@ public partial class ItemDrop : MonoBehaviour
         public float GetArmor() => GetArmor(m_quality, m_worldLevel);
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetArmor(int quality, float worldLevel) => m_shared.m_armor + Mathf.Max(0, quality - 1) * m_shared.m_armorPerLevel;
-        public float GetBaseBlockPower() => GetBaseBlockPower(m_quality);
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetBaseBlockPower(int quality) => m_shared.m_blockPower + Mathf.Max(0, quality - 1) * m_shared.m_blockPowerPerLevel;
         public float GetBlockPower(float skillFactor) { float power = GetBaseBlockPower(m_quality); return power + power * skillFactor * 0.5f; }
@@ -162,7 +159,6 @@ public partial class Inventory
 
     public Inventory(string name, Sprite bkg, int w, int h) { m_name = name; m_bkg = bkg; m_width = w; m_height = h; }
 
-    public string GetName() => m_name;
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
@@ -196,7 +192,6 @@ public partial class Inventory
     }
     public int CountItems(string name, int quality = -1, bool matchWorldLevel = true) =>
         m_inventory.Where(i => i.m_shared.m_name == name && (quality < 0 || i.m_quality == quality)).Sum(i => i.m_stack);
-    public bool HaveItem(string name, bool matchWorldLevel = true) => CountItems(name) > 0;
     // Takes `amount` units of the named item, smallest stacks first.
     public void RemoveItem(string name, int amount, int itemQuality = -1, bool worldLevelBased = true)
     {

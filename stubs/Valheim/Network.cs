@@ -50,40 +50,22 @@ public partial class ZDO
     readonly Dictionary<int, Quaternion> m_quats = new Dictionary<int, Quaternion>();
     long m_owner;
 
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
-    public bool HasOwner() => m_owner != 0;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
 
-    public void Set(string name, float value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, float value) => m_floats[hash] = value;
-    public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, int value) => m_ints[hash] = value;
-    public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, bool value) => m_ints[hash] = value ? 1 : 0;
-    public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, long value) => m_longs[hash] = value;
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, string value) => m_strings[hash] = value ?? "";
-    public void Set(string name, Vector3 value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Vector3 value) => m_vec3[hash] = value;
-    public void Set(string name, Quaternion value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Quaternion value) => m_quats[hash] = value;
 
-    public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out var v) ? v : defaultValue;
-    public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out var v) ? v : defaultValue;
-    public bool GetBool(string name, bool defaultValue = false) => GetBool(name.GetStableHashCode(), defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => m_ints.TryGetValue(hash, out var v) ? v != 0 : defaultValue;
-    public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => m_longs.TryGetValue(hash, out var v) ? v : defaultValue;
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
     public string GetString(int hash, string defaultValue = "") => m_strings.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) => m_vec3.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Quaternion GetQuaternion(string name, Quaternion defaultValue) => GetQuaternion(name.GetStableHashCode(), defaultValue);
-    public Quaternion GetQuaternion(int hash, Quaternion defaultValue) => m_quats.TryGetValue(hash, out var v) ? v : defaultValue;
 }
 
 public static partial class ZDOVars
@@ -121,7 +103,6 @@ public partial class ZNetView : MonoBehaviour
     public bool IsValid() => m_zdo != null;
     public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
     public ZDO GetZDO() => m_zdo;
-    public void ClaimOwnership() { if (m_zdo != null && !m_zdo.IsOwner()) m_zdo.SetOwner(ZDOMan.GetSessionID()); }
     public void ResetZDO() => m_zdo = null;
     public void Destroy() { if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject); else UnityEngine.Object.Destroy(gameObject); }
 }
@@ -136,7 +117,6 @@ public partial class ZNet : MonoBehaviour
 
     public static ZNet instance => m_instance;
     public static World World => m_world;
-    public float SaveStartTime => m_saveStartTime;
 
     void Awake() { m_instance = this; }
     void OnDestroy() { if (m_instance == this) m_instance = null; }
@@ -148,7 +128,6 @@ public partial class ZNet : MonoBehaviour
         m_isServer = server; m_world = world;
     }
     public bool IsServer() => m_isServer;
-    public static long GetUID() => ZDOMan.GetSessionID();
     public double GetTimeSeconds() => m_netTime;
     public DateTime GetTime() => new DateTime((long)(m_netTime * 10000000.0));
     public void SetNetTime(double time) => m_netTime = time;
@@ -174,12 +153,6 @@ public partial class ZNetScene : MonoBehaviour
         foreach (GameObject prefab in m_prefabs.Concat(m_nonNetViewPrefabs))
             if (prefab != null) m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
     }
-    public GameObject GetPrefab(string name) => GetPrefab(name.GetStableHashCode());
-    public GameObject GetPrefab(int hash)
-    {
-        if (!m_namedPrefabs.TryGetValue(hash, out GameObject prefab) || prefab == null) { UpdateNamedPrefabs(); m_namedPrefabs.TryGetValue(hash, out prefab); }
-        return prefab != null ? prefab : null;
-    }
     // Loaded networked objects (live ZNetViews that hold a ZDO).
     public int NrOfInstances() => UnityEngine.Object.FindObjectsOfType<ZNetView>().Count(v => v.IsValid());
     public void Destroy(GameObject go)
@@ -204,7 +177,6 @@ public partial class ObjectDB : MonoBehaviour
     void OnDestroy() { if (m_instance == this) m_instance = null; }
 
     public GameObject GetItemPrefab(string name) => m_items.FirstOrDefault(x => x != null && x.name == name);
-    public GameObject GetItemPrefab(int hash) => m_items.FirstOrDefault(x => x != null && x.name.GetStableHashCode() == hash);
     public Recipe GetRecipe(ItemDrop.ItemData item) => item == null ? null :
         m_recipes.FirstOrDefault(r => r != null && r.m_item != null && r.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name);
     public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.FirstOrDefault(x => x != null && x.NameHash() == nameHash);

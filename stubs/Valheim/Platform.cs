@@ -38,8 +38,6 @@ public partial class ZInput
     public static bool IsKeyCodeValid(KeyCode keyCode) { int code = (int)keyCode; return code != 0 && code <= 349 && code != 328 && code != 329; }
     public static bool GetKey(KeyCode key, bool logWarning = true) => IsKeyCodeValid(key) && Input.GetKey(key);
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => IsKeyCodeValid(key) && Input.GetKeyDown(key);
-    public static bool GetKeyUp(KeyCode key, bool logWarning = true) => IsKeyCodeValid(key) && Input.GetKeyUp(key);
-    public static bool GetMouseButton(int button) => button >= 0 && button <= 4 && Input.GetMouseButton(button);
     public static bool GetMouseButtonDown(int button) => button >= 0 && button <= 4 && Input.GetMouseButtonDown(button);
 }
 
@@ -104,54 +102,35 @@ public partial struct GameVersion
 
 public partial class Version
 {
-    public static GameVersion CurrentVersion { get; set; } = new GameVersion(0, 220, 5);
+    public static GameVersion CurrentVersion { get; } = new GameVersion(0, 220, 5);
     public static string GetVersionString(bool includeMercurialHash = false) => CurrentVersion.ToString();
 }
 
 namespace Splatform
 {
-    public readonly partial struct Platform : IEquatable<Platform>
+    public readonly partial struct Platform
     {
         public readonly string m_name;
         public static readonly Platform Unknown = new Platform("");
         public static readonly Platform Steam = new Platform("Steam");
         public Platform(string name) { m_name = name ?? ""; }
-        public bool IsValid => !string.IsNullOrEmpty(m_name);
-        public bool Equals(Platform other) => m_name == other.m_name;
-        public override bool Equals(object obj) => obj is Platform p && Equals(p);
-        public override int GetHashCode() => (m_name ?? "").GetHashCode();
-        public override string ToString() => m_name ?? "";
     }
 
-    public readonly partial struct PlatformUserID : IEquatable<PlatformUserID>
+    public readonly partial struct PlatformUserID
     {
         public readonly Platform m_platform;
         public readonly string m_userID;
         public static readonly PlatformUserID None = default;
         public PlatformUserID(Platform platform, string userID) { m_platform = platform; m_userID = userID ?? ""; }
-        // Parses "Platform_userID".
-        public PlatformUserID(string platformUserIDString)
-        {
-            int i = (platformUserIDString ?? "").IndexOf('_');
-            m_platform = new Platform(i < 0 ? "" : platformUserIDString.Substring(0, i));
-            m_userID = i < 0 ? platformUserIDString ?? "" : platformUserIDString.Substring(i + 1);
-        }
-        public bool IsValid => m_platform.IsValid && !string.IsNullOrEmpty(m_userID);
-        public bool Equals(PlatformUserID other) => m_platform.Equals(other.m_platform) && m_userID == other.m_userID;
-        public override bool Equals(object obj) => obj is PlatformUserID p && Equals(p);
-        public override int GetHashCode() => m_platform.GetHashCode() ^ (m_userID ?? "").GetHashCode();
-        public override string ToString() => m_platform + "_" + m_userID;
     }
 
     public interface ILocalUser
     {
         PlatformUserID PlatformUserID { get; }
-        string DisplayName { get; }
     }
 
     public interface IDistributionPlatform
     {
-        Platform Platform { get; }
         ILocalUser LocalUser { get; }
     }
 
@@ -171,7 +150,6 @@ namespace Splatform
 
     public static partial class PlatformManager
     {
-        public static IDistributionPlatform DistributionPlatform { get; private set; } = new LocalDistributionPlatform();
-        public static void Initialize(IDistributionPlatform distributionPlatform) => DistributionPlatform = distributionPlatform;
+        public static IDistributionPlatform DistributionPlatform { get; } = new LocalDistributionPlatform();
     }
 }

@@ -112,7 +112,6 @@ public partial class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override bool IsEncumbered() => m_inventory.GetTotalWeight() > GetMaxCarryWeight();
     public bool NoCostCheat() => m_noPlacementCost;
-    public void ToggleNoPlacementCost() => m_noPlacementCost = !m_noPlacementCost;
 
     public CraftingStation GetCurrentCraftingStation() => m_currentStation;
     public void SetCraftingStation(CraftingStation station) => m_currentStation = station;
@@ -184,25 +183,6 @@ public partial class Player : Humanoid
         bool crowded = FindObjectsOfType<Piece>().Any(p => Vector3.Distance(p.transform.position, hit.point) < 1f);
         m_placementStatus = crowded ? PlacementStatus.MoreSpace : PlacementStatus.Valid;
     }
-    public PlacementStatus GetPlacementStatus() => m_placementStatus;
-    // Builds the selected piece at the placement point when placement is valid and the requirements are met.
-    public bool TryPlacePiece()
-    {
-        Piece piece = GetSelectedPiece();
-        if (piece == null) return false;
-        UpdatePlacementGhost(false);
-        return m_placementStatus == PlacementStatus.Valid && PlacePiece(piece, m_placementPoint, transform.rotation, false);
-    }
-    bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
-    {
-        if (!HaveRequirements(piece, RequirementMode.CanBuild)) return false;
-        GameObject placed = Instantiate(piece.gameObject, pos, rot);
-        Piece built = placed.GetComponent<Piece>();
-        Splatform.ILocalUser user = Splatform.PlatformManager.DistributionPlatform != null ? Splatform.PlatformManager.DistributionPlatform.LocalUser : null;
-        built.SetCreator(GetPlayerID(), user != null ? user.PlatformUserID : Splatform.PlatformUserID.None);
-        if (!FreeBuild(GlobalKeys.NoBuildCost)) ConsumeResources(piece.m_resources, 0);
-        return true;
-    }
 
     public void SetLocalPlayer() => m_localPlayer = this;
     public static List<Player> GetAllPlayers() => s_players;
@@ -272,8 +252,6 @@ public partial class Player : Humanoid
         m_knownRecipes.Add(recipe.m_item.m_itemData.m_shared.m_name);
     }
     public void AddKnownPiece(Piece piece) { if (piece != null) m_knownRecipes.Add(piece.m_name); }
-    public bool IsRecipeKnown(string name) => m_knownRecipes.Contains(name);
-    public bool IsMaterialKnown(string name) => m_knownMaterial.Contains(name);
     // Learns every enabled recipe whose ingredients are all known materials.
     void UpdateKnownRecipesList()
     {
@@ -292,7 +270,6 @@ public partial class Player : Humanoid
         m_buildPieces = table;
         UpdateAvailablePiecesList();
     }
-    public PieceTable GetBuildPieces() => m_buildPieces;
     public Piece GetSelectedPiece() => m_buildPieces != null ? m_buildPieces.GetSelectedPiece() : null;
     // Succeeds only while an equipped build tool's piece table holds the piece.
     public bool SetSelectedPiece(Piece p)
@@ -309,7 +286,6 @@ public partial class Player : Humanoid
         m_guardianSE = ObjectDB.instance != null ? ObjectDB.instance.GetStatusEffect(m_guardianPowerHash) : null;
     }
     public string GetGuardianPowerName() => m_guardianPower;
-    public void GetGuardianPowerHUD(out StatusEffect se, out float cooldown) { se = m_guardianSE; cooldown = m_guardianPowerCooldown; }
     // Applies the selected power's effect and starts its cooldown; fails without a power or while cooling down.
     public bool StartGuardianPower()
     {
@@ -410,7 +386,6 @@ public partial class SEMan
 
     public List<StatusEffect> GetStatusEffects() => m_statusEffects;
     public StatusEffect GetStatusEffect(int nameHash) => m_statusEffects.FirstOrDefault(x => x.NameHash() == nameHash);
-    public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;
     // Looks the effect up in ObjectDB by name hash; null when unknown.
     public StatusEffect AddStatusEffect(int nameHash, bool resetTime = false, int itemLevel = 0, float skillLevel = 0f, short variant = -1)
     {
@@ -469,7 +444,6 @@ public partial class StatusEffect : ScriptableObject
     public virtual bool IsDone() => m_ttl > 0f && m_time > m_ttl;
     public virtual void Stop() { }
     public void ResetTime() => m_time = 0f;
-    public float GetDuration() => m_time;
     public float GetRemaningTime() => m_ttl - m_time;
     public StatusEffect Clone()
     {

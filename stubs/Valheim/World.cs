@@ -14,10 +14,8 @@ public partial class World
     public string m_seedName = "";
     public int m_seed;
     public long m_uid;
-    public int m_worldGenVersion;
     public List<string> m_startingGlobalKeys = new List<string>();
 
-    public World() { }
     public World(string name, string seed)
     {
         m_name = name; m_seedName = seed; m_seed = seed.GetStableHashCode();
@@ -41,7 +39,6 @@ public partial class WorldGenerator
     readonly World m_world;
 
     public WorldGenerator(World world) { m_world = world; }
-    public World GetWorld() => m_world;
     public static void Initialize(World world) => m_instance = new WorldGenerator(world);
     public static void Deitialize() => m_instance = null;
 
@@ -71,7 +68,6 @@ public partial class WorldGenerator
 public partial class Game : MonoBehaviour
 {
     static Game m_instance;
-    public static Game instance => m_instance;
     public static int m_worldLevel;
     void Awake() { m_instance = this; }
     void OnDestroy() { if (m_instance == this) m_instance = null; }
@@ -108,8 +104,6 @@ public partial class EnvMan : MonoBehaviour
     public int GetDay(double time) => (int)(time / m_dayLengthSec);
     // The debug time of day wins; otherwise the fraction of the current day of world time.
     public float GetDayFraction() => m_debugTimeOfDay ? m_debugTime : (float)(Now() % m_dayLengthSec / m_dayLengthSec);
-    public bool IsDay() { float f = GetDayFraction(); return f >= 0.25f && f <= 0.75f; }
-    public bool IsNight() => !IsDay();
     public void SkipToMorning()
     {
         if (ZNet.instance == null) return;
@@ -117,32 +111,8 @@ public partial class EnvMan : MonoBehaviour
         ZNet.instance.SetNetTime(morning);
     }
 
-    public void SetForceEnvironment(string env) => m_forceEnv = env ?? "";
-    public string GetForceEnvironment() => m_forceEnv;
-    public EnvSetup GetEnv(string name) => m_environments.FirstOrDefault(e => e != null && e.m_name == name);
-    // Forced environment, then the debug one, then the default (or first) environment.
-    public EnvSetup GetCurrentEnvironment()
-    {
-        if (!string.IsNullOrEmpty(m_forceEnv) && GetEnv(m_forceEnv) != null) return GetEnv(m_forceEnv);
-        if (!string.IsNullOrEmpty(m_debugEnv) && GetEnv(m_debugEnv) != null) return GetEnv(m_debugEnv);
-        return m_environments.FirstOrDefault(e => e != null && e.m_default) ?? m_environments.FirstOrDefault(e => e != null);
-    }
-
     public void SetDebugWind(float angle, float intensity) { m_debugWind = true; m_debugWindAngle = angle; m_debugWindIntensity = Mathf.Clamp01(intensity); }
     public void ResetDebugWind() => m_debugWind = false;
-    // Debug wind wins; otherwise the direction turns slowly with world time within the environment's strength range.
-    public Vector3 GetWindDir()
-    {
-        float angle = m_debugWind ? m_debugWindAngle : (float)(Now() * 0.05 % 360.0);
-        return Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
-    }
-    public float GetWindIntensity()
-    {
-        if (m_debugWind) return m_debugWindIntensity;
-        EnvSetup env = GetCurrentEnvironment();
-        return env == null ? 0.5f : Mathf.Lerp(env.m_windMin, env.m_windMax, 0.5f + 0.5f * Mathf.Sin((float)(Now() * 0.01)));
-    }
-    public Vector3 GetWindForce() => GetWindDir() * GetWindIntensity();
 }
 
 public partial class UIInputHandler : MonoBehaviour { }
@@ -183,29 +153,6 @@ public partial class Minimap : MonoBehaviour
     public void SetMapMode(MapMode mode) => m_mode = mode;
     public void ExploreAll() { for (int i = 0; i < m_explored.Length; i++) m_explored[i] = true; }
     public void Reset() { for (int i = 0; i < m_explored.Length; i++) m_explored[i] = false; }
-    // Marks every map pixel within the radius as explored; true when any was new.
-    public bool Explore(Vector3 p, float radius)
-    {
-        bool changed = false;
-        int r = Mathf.CeilToInt(radius / m_pixelSize);
-        WorldToPixel(p, out int cx, out int cy);
-        for (int y = cy - r; y <= cy + r; y++)
-            for (int x = cx - r; x <= cx + r; x++)
-                if (x >= 0 && y >= 0 && x < m_textureSize && y < m_textureSize && (x - cx) * (x - cx) + (y - cy) * (y - cy) <= r * r && !m_explored[y * m_textureSize + x])
-                    changed = m_explored[y * m_textureSize + x] = true;
-        return changed;
-    }
-    public bool IsExplored(Vector3 worldPoint)
-    {
-        WorldToPixel(worldPoint, out int x, out int y);
-        return x >= 0 && y >= 0 && x < m_textureSize && y < m_textureSize && m_explored[y * m_textureSize + x];
-    }
-    void WorldToPixel(Vector3 p, out int px, out int py)
-    {
-        int half = m_textureSize / 2;
-        px = Mathf.RoundToInt(p.x / m_pixelSize + half);
-        py = Mathf.RoundToInt(p.z / m_pixelSize + half);
-    }
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked, long ownerID = 0L, PlatformUserID author = default)
     {
@@ -213,7 +160,6 @@ public partial class Minimap : MonoBehaviour
         m_pins.Add(pin);
         return pin;
     }
-    public void RemovePin(PinData pin) => m_pins.Remove(pin);
 
     // The large map shows the whole world around m_mapOffset; screen pixels scale with the zoom.
     Vector3 ScreenToWorldPoint(Vector3 mousePos)
@@ -238,7 +184,6 @@ public enum GlobalKeys
     Preset, NonServerOption, defeated_bonemass, defeated_gdking, defeated_goblinking, defeated_dragon, defeated_eikthyr,
     defeated_queen, defeated_fader, defeated_serpent, KilledTroll, killed_surtling, KilledBat, Count
 }
-public enum WorldPresets { Default, Custom, Normal, Casual, Easy, Hard, Hardcore, Immersive, Hammer }
 public enum WorldModifiers { Default, Combat, DeathPenalty, Resources, Raids, Portals }
 public enum WorldModifierOption { Default, None, Less, MuchLess, More, MuchMore, Most, Casual, VeryEasy, Easy, Hard, VeryHard, Hardcore, Normal }
 
@@ -310,18 +255,9 @@ public partial class ZoneSystem : MonoBehaviour
         m_globalKeys.RemoveAll(k => KeyName(k) == KeyName(key));
         m_globalKeys.Add(key);
     }
-    public void SetGlobalKey(GlobalKeys key) => SetGlobalKey(key.ToString());
-    public void SetGlobalKey(GlobalKeys key, float value) => SetGlobalKey(key + " " + value.ToString(System.Globalization.CultureInfo.InvariantCulture));
     public void RemoveGlobalKey(string name) { string n = KeyName(name); m_globalKeys.RemoveAll(k => KeyName(k) == n); }
-    public void RemoveGlobalKey(GlobalKeys key) => RemoveGlobalKey(key.ToString());
     public bool GetGlobalKey(string name) => m_globalKeys.Any(k => KeyName(k) == KeyName(name));
     public bool GetGlobalKey(GlobalKeys key) => GetGlobalKey(key.ToString());
-    public bool GetGlobalKey(string name, out string value)
-    {
-        string n = KeyName(name), found = m_globalKeys.FirstOrDefault(k => KeyName(k) == n);
-        value = found == null || found.Length == n.Length ? "" : found.Substring(n.Length + 1);
-        return found != null;
-    }
 }
 
 public partial class RandEventSystem : MonoBehaviour
@@ -351,7 +287,6 @@ public partial class RandEventSystem : MonoBehaviour
     }
     public void ResetRandomEvent() => m_randomEvent = null;
     public RandomEvent GetCurrentRandomEvent() => m_randomEvent;
-    public bool HaveActiveEvent() => m_randomEvent != null;
 }
 
 [Serializable]
