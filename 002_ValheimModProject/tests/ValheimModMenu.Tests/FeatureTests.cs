@@ -130,11 +130,13 @@ namespace ValheimModMenu.Tests
             Assert.False((bool)Reflect.Call(gui, "CanRepair", sword));
             Flag("RepairStation", true);
             Assert.True((bool)Reflect.Call(gui, "CanRepair", sword));
-            Flag("CraftStation", true); Flag("InstantCraft", true);
-            int swords = Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "SwordIron"), wood = Player.GetInventory().CountItems("Wood");
-            gui.SelectRecipe(recipe, null); gui.OnCraftPressed(); Host.Frames(1);
-            Assert.Equal(swords + 1, Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "SwordIron"));
+            Flag("InstantCraft", true);
+            int shields = Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "ShieldWood"), wood = Player.GetInventory().CountItems("Wood");
+            gui.SelectRecipe(shield, null); gui.OnCraftPressed(); Host.Frames(1);
+            Assert.Equal(shields + 1, Player.GetInventory().GetAllItems().Count(x => x.m_dropPrefab.name == "ShieldWood"));
             Assert.Equal(wood, Player.GetInventory().CountItems("Wood"));
+            Flag("CraftStation", true);
+            Assert.True(Player.HaveRequirements(recipe, false, 1));
         }
     }
 }
