@@ -11,11 +11,11 @@ namespace ValheimModProject.Features
 [HarmonyPatch(typeof(Skills), "OnDeath")]
 internal static class NoSkillLoss
 {
-    // The game marks the player dead before it lowers the skills, so this skips Gate's living-player check.
+    // The game marks the player dead before it lowers the skills, so this asks Gate.Loaded, not Active.
     private static bool Prefix(Skills __instance)
     {
         Player player = Reflect.Get<Player>(__instance, "m_player");
-        return !(Gate.P != null && Gate.P.World != null && player != null && player == Gate.P.Runtime.Player && Gate.P.Settings.On("NoSkillLoss"));
+        return !(Gate.Loaded && player != null && player == Gate.P.Runtime.Player && Gate.P.Settings.On("NoSkillLoss"));
     }
 }
 

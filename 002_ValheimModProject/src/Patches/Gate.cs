@@ -16,9 +16,13 @@ internal static class Gate
 {
     public static Plugin P { get { return Plugin.Instance; } }
     /// <summary>
-    /// The plug-in has finished Awake and the runtime allows game-changing actions.
+    /// The plug-in has finished Awake.
     /// </summary>
-    public static bool Active { get { return P != null && P.Settings != null && P.World != null && P.Runtime.CanMutate; } }
+    public static bool Loaded { get { return P != null && P.Settings != null && P.World != null; } }
+    /// <summary>
+    /// Loaded, and the runtime allows game-changing actions.
+    /// </summary>
+    public static bool Active { get { return Loaded && P.Runtime.CanMutate; } }
     public static bool On(string key) { return Active && P.Settings.On(key); }
     /// <summary>
     /// Within the Radius setting of the local player, and owned by this process.
