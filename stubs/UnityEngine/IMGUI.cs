@@ -25,7 +25,6 @@ namespace UnityEngine
 
     public sealed class Event
     {
-        Vector2? m_mouse;
         public static Event current { get; set; }
         public EventType type { get; set; } = EventType.Repaint;
         // The pointer in the current GUI space: screen pixels (top-left origin) through the inverse GUI.matrix,
@@ -34,7 +33,6 @@ namespace UnityEngine
         {
             get
             {
-                if (m_mouse.HasValue) return m_mouse.Value;
                 var screen = new Vector3(Input.mousePosition.x, Screen.height - Input.mousePosition.y, 0);
                 Vector2 p = GUI.matrix.inverse.MultiplyPoint3x4(screen);
                 return p - GUIState.WindowOrigin;

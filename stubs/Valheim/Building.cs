@@ -140,13 +140,12 @@ public partial class InventoryGui : MonoBehaviour
         }
         player.ConsumeResources(recipe.m_resources, quality);
     }
-    // Repairs need the item's crafting or repair station (at the item's quality level) unless the cost cheat is on.
+    // Repairs need the item's crafting or repair station (at the item's quality level).
     [MethodImpl(MethodImplOptions.NoInlining)]
     bool CanRepair(ItemDrop.ItemData item)
     {
         Player player = Player.m_localPlayer;
         if (player == null || item == null || !item.m_shared.m_canBeReparied) return false;
-        if (player.NoCostCheat()) return true;
         CraftingStation station = player.GetCurrentCraftingStation();
         Recipe recipe = ObjectDB.instance != null ? ObjectDB.instance.GetRecipe(item) : null;
         if (station == null || recipe == null) return false;

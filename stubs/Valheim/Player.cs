@@ -23,7 +23,6 @@ public partial class Player : Humanoid
     }
     List<Food> m_foods = new List<Food>();
     float m_foodUpdateTimer;
-    bool m_noPlacementCost;
     public enum RequirementMode { CanBuild, IsKnown, CanAlmostBuild }
     public enum PlacementStatus
     {
@@ -111,11 +110,10 @@ public partial class Player : Humanoid
     public float GetMaxCarryWeight() => m_maxCarryWeight;
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override bool IsEncumbered() => m_inventory.GetTotalWeight() > GetMaxCarryWeight();
-    public bool NoCostCheat() => m_noPlacementCost;
 
     public CraftingStation GetCurrentCraftingStation() => m_currentStation;
     public void SetCraftingStation(CraftingStation station) => m_currentStation = station;
-    bool FreeBuild(GlobalKeys key) => m_noPlacementCost || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(key));
+    bool FreeBuild(GlobalKeys key) => ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(key);
     // A piece needs its station in build range and (unless building is free) the carried materials.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool HaveRequirements(Piece piece, RequirementMode mode)

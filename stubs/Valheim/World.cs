@@ -94,7 +94,6 @@ public partial class EnvMan : MonoBehaviour
     public string m_debugEnv = "";
     public bool m_debugWind;
     public float m_debugWindAngle, m_debugWindIntensity = 1f;
-    string m_forceEnv = "";
 
     void Awake() { s_instance = this; }
     void OnDestroy() { if (s_instance == this) s_instance = null; }
