@@ -49,7 +49,9 @@ public static class Reflect
             for (Type source = type; source != null; source = source.BaseType)
                 foreach (MethodInfo candidate in source.GetMethods(Any))
                 {
-                    if (candidate.Name != name) continue;
+                    // The walk meets an inherited or overridden method again on each base type;
+                    // it counts once, as the most derived form met first.
+                    if (candidate.Name != name || matches.Exists(delegate(MethodInfo match) { return match.GetBaseDefinition().MethodHandle == candidate.GetBaseDefinition().MethodHandle; })) continue;
                     ParameterInfo[] parameters = candidate.GetParameters();
                     if (parameters.Length != args.Length) continue;
                     bool accepted = true;
@@ -114,7 +116,7 @@ public sealed class FieldOverrides
         // Unity overrides == to recognize destroyed fields that are not C# null. A destroyed Player,
         // Character or ZNetView can no longer own a field, so its game object must not be dereferenced.
         UnityEngine.Object unityTarget = entry.Target as UnityEngine.Object;
-        if (unityTarget != null && unityTarget == null) return;
+        if ((object)unityTarget != null && unityTarget == null) return;
         // Another Valheim system may legitimately replace a value after we patch it. Never erase
         // that newer value with our old original; newly set values still remain owned by us.
         if (!object.Equals(entry.Field.GetValue(entry.Target), entry.Last)) return;

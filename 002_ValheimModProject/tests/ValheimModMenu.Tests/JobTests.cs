@@ -196,6 +196,7 @@ namespace ValheimModMenu.Tests
             Click("No Craft Cost"); Click("Craft Without Station");
             Assert.True(Player.HaveRequirements(recipe, false, 1));
             Assert.True((bool)ValheimModProject.Core.Reflect.Call(Player, "RequiredCraftingStation", recipe, 1, true));
+            Assert.True((bool)ValheimModProject.Core.Reflect.Call(Player, "IsPlayer"));
             Click("SHOW OUTPUT IN ITEM SPAWNER");
             Assert.Equal("ITEMS", P.Menu.CurrentTab);
         }
