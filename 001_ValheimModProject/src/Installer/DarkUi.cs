@@ -36,6 +36,7 @@ namespace ValheimModProject.Installer
         private int page;
         private bool busy;
         private string finalLog = "";
+        private readonly System.Collections.Generic.Dictionary<float, Font> fonts = new System.Collections.Generic.Dictionary<float, Font>();
 
         public SetupWindow(bool uninstall)
         {
@@ -89,18 +90,23 @@ namespace ValheimModProject.Installer
         {
             return new DarkButton { Text = text, AccessibleName = text, FlatStyle = FlatStyle.Flat, BackColor = Color.FromArgb(43, 51, 63), ForeColor = TextColor, Height = 40, Margin = new Padding(6, 0, 0, 0), Cursor = Cursors.Hand, AutoSize = false, FlatAppearance = { BorderSize = 0 } };
         }
+        // Disposing a control leaves its font alive, so each page font is made once and shared.
+        private Font PageFont(float size)
+        {
+            Font font; if (!fonts.TryGetValue(size, out font)) fonts[size] = font = new Font("Segoe UI", size); return font;
+        }
         private Label LabelText(string text, float size = 11)
         {
-            return new Label { Text = text, ForeColor = TextColor, Font = new Font("Segoe UI", size), Dock = DockStyle.Top, AutoSize = false, Height = size > 14 ? 48 : 66, Padding = new Padding(0, 4, 0, 4) };
+            return new Label { Text = text, ForeColor = TextColor, Font = PageFont(size), Dock = DockStyle.Top, AutoSize = false, Height = size > 14 ? 48 : 66, Padding = new Padding(0, 4, 0, 4) };
         }
         private TextBox ReportBox(string text)
         {
-            return new TextBox { Text = text, Multiline = true, ReadOnly = true, TabStop = false, HideSelection = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, BackColor = Surface, ForeColor = TextColor, Dock = DockStyle.Fill, Font = new Font("Segoe UI", 10), Margin = new Padding(0, 12, 0, 0) };
+            return new TextBox { Text = text, Multiline = true, ReadOnly = true, TabStop = false, HideSelection = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, BackColor = Surface, ForeColor = TextColor, Dock = DockStyle.Fill, Font = PageFont(10), Margin = new Padding(0, 12, 0, 0) };
         }
         private void Render()
         {
             // Controls.Clear does not dispose the removed controls, so they are disposed first to
-            // release their handles and fonts.
+            // release their handles. Their fonts are the shared PageFont ones.
             foreach (Control c in content.Controls.Cast<Control>().ToArray()) c.Dispose();
             content.Controls.Clear();
             pageLabel.Text = (page + 1) + " / 5   " + (uninstall && page == 3 ? "UNINSTALL" : pages[page]);
@@ -220,6 +226,7 @@ namespace ValheimModProject.Installer
         private async System.Threading.Tasks.Task Next()
         {
             if (busy) return;
+            int from = page;
             try
             {
                 // Building the plan here means a plan failure is reported and the wizard stays on
@@ -245,9 +252,9 @@ namespace ValheimModProject.Installer
             }
             catch (Exception ex)
             {
-                // On failure the page stays put and every button is restored, so the user can
-                // retry or leave.
-                busy = false; next.Enabled = back.Enabled = close.Enabled = true;
+                // On failure the page goes back to where it was, so a review that failed to build
+                // is not left standing, and every button is restored, so the user can retry or leave.
+                busy = false; if (page != from) { page = from; Render(); } next.Enabled = back.Enabled = close.Enabled = true;
                 MessageBox.Show(this, ex.Message, "Setup could not continue", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

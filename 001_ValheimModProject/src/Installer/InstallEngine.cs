@@ -205,7 +205,7 @@ namespace ValheimModProject.Installer {
                 // manifest. Modified files are preserved and stay listed.
                 if(!f.Owned||f.Shared){report.Add("PRESERVE shared or reused "+f.RelativePath);continue;} var path=SafePath(game,f.RelativePath); if(!File.Exists(path)) continue; if(FileHash(path)!=f.Hash) { report.Add("PRESERVE modified "+f.RelativePath); remaining.Add(f); continue; }
                 if(!string.IsNullOrEmpty(f.OriginalBackup)) { var backup=SafePath(game,f.OriginalBackup); if(!File.Exists(backup)) { report.Add("PRESERVE missing backup "+f.RelativePath); remaining.Add(f); continue; } report.Add("RESTORE backup "+f.RelativePath); if(!dryRun) AtomicWrite(path,File.ReadAllBytes(backup)); }
-                else { report.Add("REMOVE "+f.RelativePath); if(!dryRun) try { File.Delete(path); } catch(IOException) { remaining.Add(f); report.Add("RETAIN in-use file; rerun the original setup to finish: "+f.RelativePath); } }
+                else { report.Add("REMOVE "+f.RelativePath); if(!dryRun) try { File.Delete(path); } catch(Exception e) when (e is IOException || e is UnauthorizedAccessException) { remaining.Add(f); report.Add("RETAIN in-use file; rerun the original setup to finish: "+f.RelativePath); } }
             }
             // Only preserved or undeletable owned entries remain, so shared entries leave the
             // manifest here.
