@@ -187,9 +187,9 @@ namespace ValheimModProject.Services
                     {
                         // Drops are spread along the x axis over five positions 0.3 apart, and the
                         // pattern repeats every five stacks.
-                        ItemDrop drop2 = ItemDrop.DropItem(item, item.m_stack, dropPoint + Vector3.right * (index % 5) * 0.3f, Quaternion.identity);
-                        if (drop2 == null) throw new InvalidOperationException("The game could not create the item drop.");
-                        createdObjects.Add(drop2.gameObject);
+                        ItemDrop dropped = ItemDrop.DropItem(item, item.m_stack, dropPoint + Vector3.right * (index % 5) * 0.3f, Quaternion.identity);
+                        if (dropped == null) throw new InvalidOperationException("The game could not create the item drop.");
+                        createdObjects.Add(dropped.gameObject);
                     }
                 }
             }

@@ -143,8 +143,8 @@ namespace ValheimModProject.Tabs
             ui.Note("Discovered from the current ObjectDB. Each spawn uses its own ItemData instance. Expert quality may exceed the normal maximum; unsafe calculations are rejected.");
             string query = ui.Search("item.search");
             // The index picks the list source: 0 shows every item, 1 only favorites, 2 only recent
-            // items; the variable is named plugin but holds this dropdown index.
-            int plugin = ui.Dropdown("item.filter", "Show", "All items", "Favorites", "Recent items");
+            // items.
+            int show = ui.Dropdown("item.filter", "Show", "All items", "Favorites", "Recent items");
             // "All types" occupies index 0 and the distinct Kind values follow in sorted order, so
             // types[type] is the exact Kind to match whenever type is above zero.
             string[] types = new[] { "All types" }.Concat(p.Databases.Items.Select(delegate (CatalogEntry x) { return x.Kind; }).Distinct().OrderBy(delegate (string x) { return x; })).ToArray();
@@ -152,11 +152,11 @@ namespace ValheimModProject.Tabs
             // All three filters must pass: the search text, the Kind when a type is chosen, and
             // favorite or recent membership for the Show setting. type <= 0 treats both "All
             // types" and a negative index as no type filter.
-            List<CatalogEntry> rows = p.Databases.Items.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && (type <= 0 || x.Kind == types[type]) && (plugin == 0 ? true : plugin == 1 ? p.State.Data.Favorites.Contains(x.Id) : p.State.Data.Recent.Contains(x.Id)); }).ToList();
+            List<CatalogEntry> rows = p.Databases.Items.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && (type <= 0 || x.Kind == types[type]) && (show == 0 ? true : show == 1 ? p.State.Data.Favorites.Contains(x.Id) : p.State.Data.Recent.Contains(x.Id)); }).ToList();
             // Recent rows are reordered by their position in the Recent list rather than by
             // catalog order. Every row here is already in Recent, so IndexOf never returns -1; if
             // Recent holds ids B, A, the list shows B then A.
-            if (plugin == 2) rows = rows.OrderBy(delegate (CatalogEntry x) { return p.State.Data.Recent.IndexOf(x.Id); }).ToList();
+            if (show == 2) rows = rows.OrderBy(delegate (CatalogEntry x) { return p.State.Data.Recent.IndexOf(x.Id); }).ToList();
             // A selection whose Prefab or Item has become null is dropped before the card is
             // drawn, so the card below can read data.m_shared without a null check.
             if (itemSelection != null && (itemSelection.Prefab == null || itemSelection.Item == null)) itemSelection = null;
@@ -203,7 +203,7 @@ namespace ValheimModProject.Tabs
                 // The warning appears only when the quality text parses as an integer above the
                 // vanilla maximum: with a maximum of 4, typing 6 shows it, while 4 or non-numeric
                 // text does not.
-                int quall; if (int.TryParse(ui.Value("item.quality", ""), out quall) && quall > data.m_shared.m_maxQuality) ui.Note("Above vanilla maximum. Damage, durability, weight and scaling may change substantially. Expert limit: " + p.Settings.ExpertMaximum.Value + ".");
+                int quality; if (int.TryParse(ui.Value("item.quality", ""), out quality) && quality > data.m_shared.m_maxQuality) ui.Note("Above vanilla maximum. Damage, durability, weight and scaling may change substantially. Expert limit: " + p.Settings.ExpertMaximum.Value + ".");
                 oversized = ui.Toggle("Custom stack (may exceed normal maximum)", oversized, "Preserves this inventory instance. Vanilla merging, splitting or reloading may normalize oversized stacks.");
                 ui.Text("item.variant", "Variant", "0", 0f);
                 ui.Text("item.durability", "Durability (-1 = max)", "-1", 0f);
