@@ -165,7 +165,7 @@ namespace ValheimModProject.Installer
                 // Uninstall shows a preview run and allows continuing only when the
                 // installed-files manifest exists. Install rebuilds the plan here so the review
                 // matches the current disk.
-                if (uninstall) { var preview = InstallEngine.Uninstall(selectedGame, true, true); details = ReportBox(string.Join(Environment.NewLine, preview)); next.Enabled = System.IO.File.Exists(InstallEngine.SafePath(selectedGame,"ValheimModProject/InstalledFilesManifest.json")); }
+                if (uninstall) { var preview = InstallEngine.Uninstall(selectedGame, true, true); details = ReportBox(string.Join(Environment.NewLine, preview)); next.Enabled = System.IO.File.Exists(InstallEngine.SafePath(selectedGame,InstallEngine.ManifestPath)); }
                 else { plan = InstallEngine.Plan(selectedGame, InstallEngine.LoadPayload(), true); details = ReportBox(plan.ToString()); next.Enabled = plan.CanInstall; }
                 // details now points at this box, so install progress from Next is appended here.
                 panel.Controls.Add(details);

@@ -109,7 +109,7 @@ public static class ValheimValidation {
   if(PeMachine(Path.Combine(path,"valheim.exe"))!=0x8664||PeMachine(Path.Combine(path,"UnityPlayer.dll"))!=0x8664)return "Valheim must be the Windows 64-bit version.";
   if(WindowsPath.AssemblyIdentity(Path.Combine(path,"valheim_Data","Managed","assembly_valheim.dll")).Name!="assembly_valheim")return "The game assembly identity is invalid.";
   // steam_appid.txt is optional, but when present it must name this AppId.
-  string steamApp=Path.Combine(path,"steam_appid.txt");if(File.Exists(steamApp)&&File.ReadAllText(steamApp).Trim()!="892970")return "The Steam application ID does not identify Valheim.";
+  string steamApp=Path.Combine(path,"steam_appid.txt");if(File.Exists(steamApp)&&File.ReadAllText(steamApp).Trim()!=SteamDiscovery.AppId)return "The Steam application ID does not identify Valheim.";
   // A null return means the folder is valid, and any exception is reported as a message instead.
   return null;}catch(Exception ex){return "The selected game could not be validated: "+ex.Message;}}
  /// <summary>

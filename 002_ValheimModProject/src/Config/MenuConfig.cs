@@ -9,6 +9,7 @@ using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ValheimModProject.Shared;
 using ValheimModProject.UI;
 
 namespace ValheimModProject.Config
@@ -62,7 +63,7 @@ public sealed class MenuConfig
         Y = file.Bind("Menu", "Y", 0.12f, "Window position as a fraction of available screen height.");
         Expert = file.Bind("Items", "ExpertMode", false, "Allows per-instance quality beyond the game's normal maximum.");
         // The expert quality ceiling is clamped to 1 to 100000, with 10000 by default.
-        ExpertMaximum = file.Bind("Items", "ExpertQualityMaximum", 10000, new ConfigDescription("Maximum expert quality; unsafe item calculations are still rejected.", new AcceptableValueRange<int>(1, 100000)));
+        ExpertMaximum = file.Bind("Items", "ExpertQualityMaximum", SafeValues.DefaultExpertQualityMaximum, new ConfigDescription("Maximum expert quality; unsafe item calculations are still rejected.", new AcceptableValueRange<int>(1, SafeValues.HardQualityMaximum)));
         ShowOverlay = file.Bind("Visual", "Overlay", false, "Display FPS, coordinates, biome, time and entity count.");
         EspRed = file.Bind("Visual", "EspRed", 0.44f, new ConfigDescription("Red channel of ESP name and distance text.", new AcceptableValueRange<float>(0f, 1f)));
         EspGreen = file.Bind("Visual", "EspGreen", 0.91f, new ConfigDescription("Green channel of ESP name and distance text.", new AcceptableValueRange<float>(0f, 1f)));

@@ -34,7 +34,7 @@ public static class GameApi
     {
         return type.GetMethod(
             name,
-            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
+            InstanceMembers,
             null,
             arguments,
             null

@@ -76,7 +76,7 @@ namespace ValheimModProject.Services
             if (item == null || item.m_shared == null) throw new ArgumentException("Item data is unavailable.");
             // Quality and stack are both limited to 1 through 100000 before any derived value is
             // computed.
-            if (quality < 1 || quality > 100000 || stack < 1 || stack > 100000) throw new ArgumentException("Item values exceed the supported safety limits.");
+            if (quality < 1 || quality > SafeValues.HardQualityMaximum || stack < 1 || stack > SafeValues.MaximumStack) throw new ArgumentException("Item values exceed the supported safety limits.");
             ItemDrop.ItemData.SharedData shared = item.m_shared;
             // Each base value and its per-level increment go to SafeValues.LinearStat with the
             // quality. The damage loop does the same for every public float field of the damage
@@ -93,7 +93,7 @@ namespace ValheimModProject.Services
             // Example: weight 1, stack 100, quality 3 and factor 0.5 give 1 × 100 × (1 + 2 × 0.5)
             // = 200.
             double weight = shared.m_weight * stack * (1d + ((quality - 1d) * shared.m_scaleWeightByQuality));
-            if (!SafeValues.Finite(weight) || weight < 0d || weight > 100000000d) throw new ArgumentException("The requested stack and quality produce unsafe weight.");
+            if (!SafeValues.Finite(weight) || weight < 0d || weight > SafeValues.MaximumStat) throw new ArgumentException("The requested stack and quality produce unsafe weight.");
             // Model scale follows the same linear rule. Quality 5 with a factor of 0.1 gives 1.4,
             // while results at or below zero or above 100 are refused.
             double scale = 1d + ((quality - 1d) * shared.m_scaleByQuality);
@@ -139,14 +139,14 @@ namespace ValheimModProject.Services
             // 250 units with a maximum stack of 100 need ceil(2.5) = 3 objects holding 100, 100
             // and 50.
             int objectCount = request.OversizedStack ? 1 : (int)Math.Ceiling(request.Quantity / (double)vanillaMax);
-            if (objectCount > 50) throw new ArgumentException("This request needs more than 50 separate stacks. Reduce the quantity or use an expert custom stack.");
+            if (objectCount > SafeValues.MaximumSpawnCount) throw new ArgumentException("This request needs more than 50 separate stacks. Reduce the quantity or use an expert custom stack.");
             if (request.OversizedStack && !settings.Expert.Value) throw new ArgumentException("Custom oversized stacks require Expert Mode.");
             if (request.Variant < 0 || request.Variant >= Math.Max(1, source.m_shared.m_icons.Length)) throw new ArgumentException("Variant is outside the item's available icon variants.");
             // Only the largest stack is validated, since no other stack is larger. For an
             // oversized stack that is the full quantity; otherwise it is at most one vanilla
             // stack.
             ValidateItem(source, quality, request.OversizedStack ? request.Quantity : Math.Min(request.Quantity, vanillaMax));
-            if (request.Durability != -1f && (!SafeValues.Finite(request.Durability) || request.Durability < 0f || request.Durability > 100000000f)) throw new ArgumentException("Durability is invalid.");
+            if (request.Durability != -1f && (!SafeValues.Finite(request.Durability) || request.Durability < 0f || request.Durability > SafeValues.MaximumStat)) throw new ArgumentException("Durability is invalid.");
 
             Inventory inventory = player.GetInventory();
             // This is checked up front, so a request that cannot fit fails before any instance is
@@ -235,7 +235,7 @@ namespace ValheimModProject.Services
             // A stack above the vanilla maximum needs both the oversized flag and Expert Mode.
             if (stack > item.m_shared.m_maxStackSize && (!oversized || !settings.Expert.Value)) throw new ArgumentException("An oversized stack requires Expert Mode and Custom Stack.");
             ValidateItem(item, quality, stack);
-            if (!SafeValues.Finite(durability) || durability < 0f || durability > 100000000f) throw new ArgumentException("Durability is invalid.");
+            if (!SafeValues.Finite(durability) || durability < 0f || durability > SafeValues.MaximumStat) throw new ArgumentException("Durability is invalid.");
             if (variant < 0 || variant >= Math.Max(1, item.m_shared.m_icons.Length)) throw new ArgumentException("Variant is unavailable.");
             // Quality is assigned before the durability cap is computed, so the cap uses the new
             // quality.
@@ -249,7 +249,7 @@ namespace ValheimModProject.Services
             Inventory inventory = runtime.RequirePlayer().GetInventory();
             int count = 0;
             foreach (ItemDrop.ItemData item in inventory.GetAllItems())
-                if (item.m_shared.m_useDurability) { item.m_durability = SafeValues.Clamp(item.GetMaxDurability(), 0f, 100000000f); count++; }
+                if (item.m_shared.m_useDurability) { item.m_durability = SafeValues.Clamp(item.GetMaxDurability(), 0f, SafeValues.MaximumStat); count++; }
             Changed(inventory);
             runtime.Notify("Repaired " + count.ToString() + " items.");
         }
@@ -344,7 +344,7 @@ namespace ValheimModProject.Services
             // Succeeds only if the key exists, parses with invariant culture and lies in the
             // stat's range. Durability starts at 1 and other stats at 0; Damage goes up to 1000
             // and the others up to 100000000.
-            return item != null && item.m_customData != null && item.m_customData.TryGetValue(StatPrefix + name, out raw) && float.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out value) && SafeValues.Finite(value) && value >= (name == "Durability" ? 1 : 0) && value <= (name == "Damage" ? 1000 : 100000000);
+            return item != null && item.m_customData != null && item.m_customData.TryGetValue(StatPrefix + name, out raw) && float.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out value) && SafeValues.Finite(value) && value >= (name == "Durability" ? 1 : 0) && value <= (name == "Damage" ? 1000 : SafeValues.MaximumStat);
         }
 
         public void SetStat(ItemDrop.ItemData item, string stat, string text)
@@ -355,7 +355,7 @@ namespace ValheimModProject.Services
             // the same bounds TryStat checks. The result is stored in round-trip invariant format,
             // so TryStat parses back the same value.
             if (string.IsNullOrWhiteSpace(text)) item.m_customData.Remove(StatPrefix + stat);
-            else item.m_customData[StatPrefix + stat] = SafeValues.Number(text, stat == "Durability" ? 1 : 0, stat == "Damage" ? 1000 : 100000000).ToString("R", CultureInfo.InvariantCulture);
+            else item.m_customData[StatPrefix + stat] = SafeValues.Number(text, stat == "Durability" ? 1 : 0, stat == "Damage" ? 1000 : SafeValues.MaximumStat).ToString("R", CultureInfo.InvariantCulture);
             Changed(inventory);
             runtime.Notify("Per-instance " + stat + " override updated.");
         }

@@ -79,7 +79,7 @@ public sealed class PlayerService {
  public void RefillDurability(Player player){
   if(!runtime.CanMutate||player!=runtime.Player)return;
   foreach(var item in player.GetInventory().GetAllItems()) if(item.m_shared.m_useDurability)
-   if(settings.On("Durability")||(settings.On("Hammer")&&item.m_shared.m_buildPieces!=null)) item.m_durability=SafeValues.Clamp(item.GetMaxDurability(),0f,1e8f);
+   if(settings.On("Durability")||(settings.On("Hammer")&&item.m_shared.m_buildPieces!=null)) item.m_durability=SafeValues.Clamp(item.GetMaxDurability(),0f,SafeValues.MaximumStat);
  }
  /// <summary>
  /// Runs every 0.2 seconds with the interval in game time. A new local player first gets the old

@@ -16,6 +16,7 @@ using BepInEx.Configuration;
 using UnityEngine;
 using ValheimModProject.Models;
 using ValheimModProject.Services;
+using ValheimModProject.Shared;
 using ValheimModProject.UI;
 
 namespace ValheimModProject.Tabs
@@ -84,9 +85,7 @@ namespace ValheimModProject.Tabs
             ui.Note(ui.ToggleInstructions + " Drag the title bar to move the window. Settings, favorites and bookmarks are stored locally.");
             ui.Space();
             ui.BeginCard();
-            // The menu version is written here as text and again in Compatibility, so both strings
-            // must be changed together.
-            ui.Label("Valheim " + Core.RuntimeContext.GameVersion + "    •    Menu 1.0.2");
+            ui.Label("Valheim " + Core.RuntimeContext.GameVersion + "    •    Menu " + Plugin.Version);
             // The label reflects p.Runtime.CanMutate as read on this draw, so it updates as soon
             // as a world loads or unloads.
             ui.Label(p.Runtime.CanMutate ? "World actions available: local player / host" : "Load a local or self-hosted world to use game actions.");
@@ -213,7 +212,7 @@ namespace ValheimModProject.Tabs
                 // is the icon count minus one, kept at least 0, so an item with three icons allows
                 // 0 to 2 and one with no icons allows only 0. The destination index is cast
                 // directly, so the dropdown order must match ItemDestination's values.
-                ui.Button("SPAWN ITEM", delegate { p.Items.Spawn(new SpawnItemRequest { Prefab = entity.Id, Quantity = ui.Integer("item.quantity", 1, 10000), Quality = ui.Integer("item.quality", 1, 100000), Variant = ui.Integer("item.variant", 0, Math.Max(0, data.m_shared.m_icons.Length - 1)), Durability = ui.Number("item.durability", -1f, 100000000f), OversizedStack = oversized, Equip = autoEquip, Destination = (ItemDestination)destination }); }, null, true);
+                ui.Button("SPAWN ITEM", delegate { p.Items.Spawn(new SpawnItemRequest { Prefab = entity.Id, Quantity = ui.Integer("item.quantity", 1, 10000), Quality = ui.Integer("item.quality", 1, SafeValues.HardQualityMaximum), Variant = ui.Integer("item.variant", 0, Math.Max(0, data.m_shared.m_icons.Length - 1)), Durability = ui.Number("item.durability", -1f, SafeValues.MaximumStat), OversizedStack = oversized, Equip = autoEquip, Destination = (ItemDestination)destination }); }, null, true);
                 // Replays the stored request object from the previous spawn, whatever item is
                 // currently selected.
                 if (p.Items.LastSpawn != null) ui.Button("SPAWN AGAIN", delegate { p.Items.Spawn(p.Items.LastSpawn); }, null, true);
@@ -290,7 +289,7 @@ namespace ValheimModProject.Tabs
                 // Reads the edited fields at click time. Durability here has a lower bound of 0,
                 // unlike the spawner's -1 for maximum, and the variant bound follows the same
                 // icon-count rule as the spawner.
-                ui.Button("APPLY INSTANCE EDITS", delegate { p.Items.Edit(item, ui.Integer("inv.stack", 1, 100000), ui.Integer("inv.quality", 1, 100000), ui.Number("inv.durability", 0f, 100000000f), ui.Integer("inv.variant", 0, Math.Max(0, item.m_shared.m_icons.Length - 1)), oversized); }, null, true);
+                ui.Button("APPLY INSTANCE EDITS", delegate { p.Items.Edit(item, ui.Integer("inv.stack", 1, SafeValues.MaximumStack), ui.Integer("inv.quality", 1, SafeValues.HardQualityMaximum), ui.Number("inv.durability", 0f, SafeValues.MaximumStat), ui.Integer("inv.variant", 0, Math.Max(0, item.m_shared.m_icons.Length - 1)), oversized); }, null, true);
                 GUILayout.BeginHorizontal();
                 // Sets durability to the item's own maximum and calls ItemService.Changed on the
                 // inventory. SelectInventory then runs again so the durability field shows the new
@@ -660,7 +659,7 @@ namespace ValheimModProject.Tabs
             Func<bool, string> state = delegate (bool condition) { return condition ? "OK" : p.Runtime.Player == null ? "WAITING FOR WORLD" : "ERROR"; };
             // Patch registration shows how many PatchStatus values are exactly "OK" out of the
             // total, such as 11/12, followed by every patch with its status, sorted by key.
-            return "Valheim Mod Menu compatibility\nGame Version: " + Core.RuntimeContext.GameVersion + "\nPlugin Version: 1.0.2\nBepInEx Version: " + typeof(BepInEx.BaseUnityPlugin).Assembly.GetName().Version + "\nJotunn Version: " + jotunn + "\nUnity: " + Application.unityVersion + "\nItem Database: " + state(ObjectDB.instance != null && p.Databases.Items.Count > 0) + "\nCreature Database: " + state(ZNetScene.instance != null && p.Databases.Creatures.Count > 0) + "\nSkills: " + state(p.Runtime.Player != null && p.Databases.Skills().Any()) + "\nWorld: " + state(ZoneSystem.instance != null) + "\nWeather: " + state(EnvMan.instance != null) + "\nMap: " + state(Minimap.instance != null) + "\nBuilding: " + state(p.Databases.Pieces.Count > 0) + "\nMutation access: " + (p.Runtime.CanMutate ? "Local / host" : "Unavailable") + "\nPatch registration: " + p.Runtime.PatchStatus.Count(delegate (KeyValuePair<string, string> x) { return x.Value == "OK"; }) + "/" + p.Runtime.PatchStatus.Count + "\n" + string.Join("\n", p.Runtime.PatchStatus.OrderBy(delegate (KeyValuePair<string, string> x) { return x.Key; }).Select(delegate (KeyValuePair<string, string> x) { return x.Key + ": " + x.Value; }).ToArray());
+            return "Valheim Mod Menu compatibility\nGame Version: " + Core.RuntimeContext.GameVersion + "\nPlugin Version: " + Plugin.Version + "\nBepInEx Version: " + typeof(BepInEx.BaseUnityPlugin).Assembly.GetName().Version + "\nJotunn Version: " + jotunn + "\nUnity: " + Application.unityVersion + "\nItem Database: " + state(ObjectDB.instance != null && p.Databases.Items.Count > 0) + "\nCreature Database: " + state(ZNetScene.instance != null && p.Databases.Creatures.Count > 0) + "\nSkills: " + state(p.Runtime.Player != null && p.Databases.Skills().Any()) + "\nWorld: " + state(ZoneSystem.instance != null) + "\nWeather: " + state(EnvMan.instance != null) + "\nMap: " + state(Minimap.instance != null) + "\nBuilding: " + state(p.Databases.Pieces.Count > 0) + "\nMutation access: " + (p.Runtime.CanMutate ? "Local / host" : "Unavailable") + "\nPatch registration: " + p.Runtime.PatchStatus.Count(delegate (KeyValuePair<string, string> x) { return x.Value == "OK"; }) + "/" + p.Runtime.PatchStatus.Count + "\n" + string.Join("\n", p.Runtime.PatchStatus.OrderBy(delegate (KeyValuePair<string, string> x) { return x.Key; }).Select(delegate (KeyValuePair<string, string> x) { return x.Key + ": " + x.Value; }).ToArray());
         }
         /// <summary>
         /// Combines the compatibility report, local database dumps and the expert prefab browser on
@@ -702,7 +701,7 @@ namespace ValheimModProject.Tabs
             ui.Text("settings.max", "Expert quality limit", p.Settings.ExpertMaximum.Value.ToString(), 0f);
             // Reads the limit with bounds of 1 to 100000 and saves the settings at once, so the
             // new limit persists without pressing SAVE SETTINGS.
-            ui.Button("SET QUALITY LIMIT", delegate { p.Settings.ExpertMaximum.Value = ui.Integer("settings.max", 1, 100000); p.Settings.Save(); });
+            ui.Button("SET QUALITY LIMIT", delegate { p.Settings.ExpertMaximum.Value = ui.Integer("settings.max", 1, SafeValues.HardQualityMaximum); p.Settings.Save(); });
             p.Settings.ShowOverlay.Value = ui.Toggle("Show FPS / coordinates / biome / time / entity count", p.Settings.ShowOverlay.Value);
             ui.Space();
             ui.EspColorControl();
@@ -738,7 +737,7 @@ namespace ValheimModProject.Tabs
                 ui.Text("creature.petname", "Pet name", "", 0f);
                 // Reads count with bounds of 1 to 50, level 1 to 1000 and distance 1 to 100
                 // metres, along with the two toggles and the pet name text, at click time.
-                ui.Button("SPAWN CREATURES", delegate { p.World.Spawn(entry, ui.Integer("creature.count", 1, 50), ui.Integer("creature.level", 1, 1000), ui.Number("creature.distance", 1f, 100f), creatureCrosshair, creatureTame, ui.Value("creature.petname", "")); }, null, true);
+                ui.Button("SPAWN CREATURES", delegate { p.World.Spawn(entry, ui.Integer("creature.count", 1, SafeValues.MaximumSpawnCount), ui.Integer("creature.level", 1, 1000), ui.Number("creature.distance", 1f, 100f), creatureCrosshair, creatureTame, ui.Value("creature.petname", "")); }, null, true);
                 ui.EndCard();
             }
             // Sixteen rows per page; clicking a row only stores the selection, and the card
@@ -786,7 +785,7 @@ namespace ValheimModProject.Tabs
                 // level 1, untamed, with no name, reading rotation with bounds of -360 to 360 on
                 // each axis. The exact position is passed only in "Exact XYZ" mode, and null
                 // otherwise.
-                ui.Danger("SPAWN PREFAB", "Instantiate the selected registered prefab? Objects may be saved by the running game. Undo requires them to remain loaded and locally owned.", delegate { if (!p.Settings.Expert.Value) throw new InvalidOperationException("Enable Expert Mode first."); p.World.Spawn(entry, ui.Integer("prefab.count", 1, 50), 1, ui.Number("prefab.distance", 1f, 100f), prefabCrosshair, false, "", new Vector3(ui.Number("prefab.rx", -360f, 360f), ui.Number("prefab.ry", -360f, 360f), ui.Number("prefab.rz", -360f, 360f)), positionMode == 1 ? new Vector3?(new Vector3(ui.Number("prefab.x", -100000f, 100000f), ui.Number("prefab.y", -100000f, 100000f), ui.Number("prefab.z", -100000f, 100000f))) : null); });
+                ui.Danger("SPAWN PREFAB", "Instantiate the selected registered prefab? Objects may be saved by the running game. Undo requires them to remain loaded and locally owned.", delegate { if (!p.Settings.Expert.Value) throw new InvalidOperationException("Enable Expert Mode first."); p.World.Spawn(entry, ui.Integer("prefab.count", 1, SafeValues.MaximumSpawnCount), 1, ui.Number("prefab.distance", 1f, 100f), prefabCrosshair, false, "", new Vector3(ui.Number("prefab.rx", -360f, 360f), ui.Number("prefab.ry", -360f, 360f), ui.Number("prefab.rz", -360f, 360f)), positionMode == 1 ? new Vector3?(new Vector3(ui.Number("prefab.x", -100000f, 100000f), ui.Number("prefab.y", -100000f, 100000f), ui.Number("prefab.z", -100000f, 100000f))) : null); });
                 ui.EndCard();
             }
             // x.Prefab != null is tested before accepts, and && short-circuits, so accepts never

@@ -403,7 +403,7 @@ namespace ValheimModProject.UI
             GUILayout.Label("VALHEIM / MOD MENU", heading);
             // The header shows whether the runtime allows changes. Buttons drawn with mutation
             // enabled are disabled in the read-only view.
-            GUILayout.Label("1.0.2    /    " + selectedTab + "    /    " + (plugin.Runtime.CanMutate ? "LOCAL WORLD TOOLS" : "DATABASE VIEW"), muted);
+            GUILayout.Label(Plugin.Version + "    /    " + selectedTab + "    /    " + (plugin.Runtime.CanMutate ? "LOCAL WORLD TOOLS" : "DATABASE VIEW"), muted);
             GUILayout.EndVertical();
             // Closing goes through the queue, so the window is not torn down partway through its
             // own GUI pass.
@@ -760,7 +760,7 @@ namespace ValheimModProject.UI
         /// </summary>
         private void DrawLine(Vector2 start, Vector2 end)
         {
-            var direction = end - start; var previousMatrix = GUI.matrix; GUIUtility.RotateAroundPivot(Mathf.Atan2(direction.y, direction.x) * 57.29578f, start);
+            var direction = end - start; var previousMatrix = GUI.matrix; GUIUtility.RotateAroundPivot(Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg, start);
             GUI.DrawTexture(new Rect(start.x, start.y, direction.magnitude, 1), white); GUI.matrix = previousMatrix;
         }
         /// <summary>
