@@ -190,7 +190,7 @@ namespace ValheimModProject.Tabs
                 GUILayout.BeginHorizontal();
                 // Each preset button writes its own amount into the quantity field; the field is
                 // only read when SPAWN ITEM is pressed.
-                foreach (int amount in new[] { 1, 5, 10, 50, 100 }) { int captured = amount; ui.Button(amount.ToString(), delegate { ui.Set("item.quantity", captured); }); }
+                foreach (int amount in new[] { 1, 5, 10, 50, 100 }) ui.Button(amount.ToString(), delegate { ui.Set("item.quantity", amount); });
                 // Caps the preset at 10000, the same upper bound SPAWN ITEM passes for quantity: a
                 // maximum stack of 50 gives 50, and 20000 would give 10000.
                 ui.Button("MAX STACK", delegate { ui.Set("item.quantity", Math.Min(10000, data.m_shared.m_maxStackSize)); });
@@ -227,7 +227,7 @@ namespace ValheimModProject.Tabs
                 ui.Icon(entity.Icon, 34f);
                 // The button label shows the display name and prefab id, with the Kind in the
                 // tooltip.
-                CatalogEntry captured = entity; ui.Button(entity.Name + "  /  " + entity.Id, delegate { SelectItem(captured); }, "Select item • " + entity.Kind);
+                ui.Button(entity.Name + "  /  " + entity.Id, delegate { SelectItem(entity); }, "Select item • " + entity.Kind);
                 GUILayout.EndHorizontal();
             }
         }
@@ -314,13 +314,13 @@ namespace ValheimModProject.Tabs
                 // drawn but never filled when a stack is selected.
                 foreach (string name in new[] { "Damage", "Armor", "Block", "Parry", "Knockback", "Backstab", "Weight", "Durability" })
                 {
-                    string capturedName = name; GUILayout.BeginHorizontal();
+                    GUILayout.BeginHorizontal();
                     // Each field key is "inv.stat." plus the stat name; only Damage gets a
                     // different label, since it is a multiplier.
                     ui.Text("inv.stat." + name, name == "Damage" ? "Damage multiplier" : name, "", 145f);
                     // Passes the raw text to SetStat, so an empty field goes through as an empty
                     // string, which the note above describes as restoring normal calculations.
-                    ui.Button("SET", delegate { p.Items.SetStat(item, capturedName, ui.Value("inv.stat." + capturedName, "")); }, null, true);
+                    ui.Button("SET", delegate { p.Items.SetStat(item, name, ui.Value("inv.stat." + name, "")); }, null, true);
                     GUILayout.EndHorizontal();
                 }
                 ui.EndCard();
@@ -341,7 +341,7 @@ namespace ValheimModProject.Tabs
                 GUILayout.BeginHorizontal(); ui.Icon(ItemService.Icon(item), 34f);
                 // The row shows stack size, quality and an equipped marker; clicking it loads that
                 // stack into the editor above.
-                ItemDrop.ItemData captured = item; ui.Button(DatabaseService.Localize(item.m_shared.m_name) + "   ×" + item.m_stack + "   Q" + item.m_quality + (item.m_equipped ? "   [equipped]" : ""), delegate { SelectInventory(captured); });
+                ui.Button(DatabaseService.Localize(item.m_shared.m_name) + "   ×" + item.m_stack + "   Q" + item.m_quality + (item.m_equipped ? "   [equipped]" : ""), delegate { SelectInventory(item); });
                 GUILayout.EndHorizontal();
             }
         }
@@ -433,14 +433,14 @@ namespace ValheimModProject.Tabs
                 ui.BeginCard();
                 ui.Label(bookmark.Name + "  /  " + bookmark.Biome);
                 ui.Note(Position(new Vector3(bookmark.X, bookmark.Y, bookmark.Z)));
-                Bookmark captured = bookmark; GUILayout.BeginHorizontal();
-                ui.Danger("TELEPORT", "Teleport to bookmark “" + bookmark.Name + "”?", delegate { p.World.Teleport(captured); });
+                GUILayout.BeginHorizontal();
+                ui.Danger("TELEPORT", "Teleport to bookmark “" + bookmark.Name + "”?", delegate { p.World.Teleport(bookmark); });
                 // Reuses the bookmark name field as the new name. A blank field throws, and longer
                 // names are cut to 120 characters before saving: a 150-character entry keeps its
                 // first 120.
-                ui.Button("RENAME", delegate { string value = ui.Value("bookmark.name", ""); if (string.IsNullOrWhiteSpace(value)) throw new ArgumentException("Enter the new name in the bookmark field."); captured.Name = value.Substring(0, Math.Min(value.Length, 120)); p.State.Save(); }, null, true);
+                ui.Button("RENAME", delegate { string value = ui.Value("bookmark.name", ""); if (string.IsNullOrWhiteSpace(value)) throw new ArgumentException("Enter the new name in the bookmark field."); bookmark.Name = value.Substring(0, Math.Min(value.Length, 120)); p.State.Save(); }, null, true);
                 // Removes this exact bookmark object from the list and saves the state at once.
-                ui.Danger("DELETE", "Delete this bookmark from the local menu data?", delegate { p.State.Data.Bookmarks.Remove(captured); p.State.Save(); });
+                ui.Danger("DELETE", "Delete this bookmark from the local menu data?", delegate { p.State.Data.Bookmarks.Remove(bookmark); p.State.Save(); });
                 GUILayout.EndHorizontal(); ui.EndCard();
             }
             ui.Space();
@@ -456,15 +456,14 @@ namespace ValheimModProject.Tabs
             var locations = ZoneSystem.instance.GetLocationList().Where(delegate (ZoneSystem.LocationInstance x) { return x.m_location != null && Match(x.m_location.m_prefabName, query); }).OrderBy(delegate (ZoneSystem.LocationInstance x) { return (x.m_position - player.transform.position).sqrMagnitude; }).ToList();
             foreach (var locationRow in ui.Page("location.page", locations, 10))
             {
-                var captured = locationRow;
                 // Distance is shown in whole metres, so 12.6 m reads as "13m".
                 ui.Label(locationRow.m_location.m_prefabName + "  /  " + Position(locationRow.m_position) + "  /  " + Vector3.Distance(locationRow.m_position, player.transform.position).ToString("0") + "m");
                 GUILayout.BeginHorizontal();
                 // The pin uses Minimap.PinType.Icon0 and the location's prefab name as its label.
-                ui.Button("PIN LOCATION", delegate { p.Runtime.RequirePlayer(); Minimap.instance.AddPin(captured.m_position, Minimap.PinType.Icon0, captured.m_location.m_prefabName, true, false); }, null, true);
+                ui.Button("PIN LOCATION", delegate { p.Runtime.RequirePlayer(); Minimap.instance.AddPin(locationRow.m_position, Minimap.PinType.Icon0, locationRow.m_location.m_prefabName, true, false); }, null, true);
                 // Adds 3 units on the Y axis to the stored position, so the player arrives above
                 // the location's position rather than at it.
-                ui.Danger("TELEPORT NEAR LOCATION", "Teleport just above this generated location's position? Some locations have underground entrances or special hazards.", delegate { p.World.Teleport(captured.m_position + Vector3.up * 3f); });
+                ui.Danger("TELEPORT NEAR LOCATION", "Teleport just above this generated location's position? Some locations have underground entrances or special hazards.", delegate { p.World.Teleport(locationRow.m_position + Vector3.up * 3f); });
                 GUILayout.EndHorizontal();
             }
         }
@@ -596,7 +595,7 @@ namespace ValheimModProject.Tabs
                 var type = skill.m_skill; ui.BeginCard(); GUILayout.BeginHorizontal(); ui.Icon(skill.m_icon, 34f); ui.Label(DatabaseService.Localize("$skill_" + type.ToString().ToLowerInvariant()) + "    " + p.Players.SkillLevel(type).ToString("0.##")); GUILayout.EndHorizontal();
                 // Each step button reads the level at click time and adds its change: a level of
                 // 37.5 with +5 asks SetSkill for 42.5, and with -10 for 27.5.
-                GUILayout.BeginHorizontal(); foreach (int amount in new[] { -10, -5, -1, 1, 5, 10 }) { int change = amount; ui.Button((amount > 0 ? "+" : "") + amount, delegate { p.Players.SetSkill(type, p.Players.SkillLevel(type) + change); }, null, true); } GUILayout.EndHorizontal();
+                GUILayout.BeginHorizontal(); foreach (int change in new[] { -10, -5, -1, 1, 5, 10 }) ui.Button((change > 0 ? "+" : "") + change, delegate { p.Players.SetSkill(type, p.Players.SkillLevel(type) + change); }, null, true); GUILayout.EndHorizontal();
                 // EXACT shares the same field as SET ALL, so one typed value serves both buttons.
                 GUILayout.BeginHorizontal(); ui.Button("EXACT", delegate { p.Players.SetSkill(type, ui.Number("skill.exact", 0f, 100f)); }, null, true); ui.Button("MAX", delegate { p.Players.SetSkill(type, 100f); }, null, true); ui.Danger("RESET", "Reset " + type + " to zero?", delegate { p.Players.SetSkill(type, 0f); }); GUILayout.EndHorizontal(); ui.EndCard();
             }
@@ -635,7 +634,7 @@ namespace ValheimModProject.Tabs
                 GUILayout.BeginHorizontal(); ui.Icon(effect.m_icon, 34f); ui.Label(DatabaseService.Localize(effect.m_name) + "  /  " + effect.name + "  /  " + N(view == 1 ? effect.GetRemaningTime() : effect.m_ttl) + "s");
                 // The view decides the action: REMOVE removes by NameHash, and APPLY adds by
                 // NameHash and throws a message when AddStatusEffect returns null.
-                StatusEffect chosen = effect; ui.Button(view == 1 ? "REMOVE" : "APPLY", delegate { SEMan manager = p.Runtime.RequirePlayer().GetSEMan(); if (view == 1) manager.RemoveStatusEffect(chosen.NameHash()); else if (manager.AddStatusEffect(chosen.NameHash(), true, 0, 0f, (short)-1) == null) throw new InvalidOperationException("The game refused this effect for the current player."); }, null, true); GUILayout.EndHorizontal();
+                ui.Button(view == 1 ? "REMOVE" : "APPLY", delegate { SEMan manager = p.Runtime.RequirePlayer().GetSEMan(); if (view == 1) manager.RemoveStatusEffect(effect.NameHash()); else if (manager.AddStatusEffect(effect.NameHash(), true, 0, 0f, -1) == null) throw new InvalidOperationException("The game refused this effect for the current player."); }, null, true); GUILayout.EndHorizontal();
             }
             // Removes every active effect in one call after confirmation, with no filtering by
             // kind.
@@ -742,7 +741,7 @@ namespace ValheimModProject.Tabs
             }
             // Sixteen rows per page; clicking a row only stores the selection, and the card
             // appears on the next draw.
-            foreach (CatalogEntry creature in ui.Page("creature.page", p.Databases.Creatures.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && (kind == 0 || x.Kind.Contains(kinds[kind])); }).ToList(), 16)) { CatalogEntry entry = creature; ui.Button(creature.Name + " / " + creature.Id + " / " + creature.Kind, delegate { creatureSelection = entry; }); }
+            foreach (CatalogEntry creature in ui.Page("creature.page", p.Databases.Creatures.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && (kind == 0 || x.Kind.Contains(kinds[kind])); }).ToList(), 16)) ui.Button(creature.Name + " / " + creature.Id + " / " + creature.Kind, delegate { creatureSelection = creature; });
             ui.Space(); NearbyCreatureActions();
         }
         /// <summary>
@@ -790,7 +789,7 @@ namespace ValheimModProject.Tabs
             }
             // x.Prefab != null is tested before accepts, and && short-circuits, so accepts never
             // calls GetComponent on a null prefab.
-            foreach (CatalogEntry prefab in ui.Page("prefab.page", p.Databases.Prefabs.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && x.Prefab != null && accepts(x); }).ToList(), 15)) { CatalogEntry entry = prefab; ui.Button(prefab.Id + "  /  " + prefab.Kind, delegate { prefabSelection = entry; }); }
+            foreach (CatalogEntry prefab in ui.Page("prefab.page", p.Databases.Prefabs.Where(delegate (CatalogEntry x) { return Match(x.Search, query) && x.Prefab != null && accepts(x); }).ToList(), 15)) ui.Button(prefab.Id + "  /  " + prefab.Kind, delegate { prefabSelection = prefab; });
             // Undo(false) targets only the last batch and Undo(true) targets every tracked batch,
             // both confirmed first.
             GUILayout.BeginHorizontal(); ui.Danger("UNDO LAST SPAWN", "Remove objects from the last menu spawn batch that are still loaded and locally owned?", delegate { p.World.Undo(false); }); ui.Danger("REMOVE MENU SPAWNS", "Remove every tracked, loaded and locally owned object created by the prefab or creature spawner this session?", delegate { p.World.Undo(true); }); GUILayout.EndHorizontal();
@@ -813,7 +812,7 @@ namespace ValheimModProject.Tabs
             // piece prefab, and throws when none does. It spawns one copy at quality 1 with Equip
             // set, unlocks pieces, then selects the piece, so the tool exists before the selection
             // is made.
-            foreach (var piece in ui.Page("piece.page", p.Databases.Pieces.Where(delegate (CatalogEntry x) { return Match(x.Search, query); }).ToList(), 12)) { ui.BeginCard(); GUILayout.BeginHorizontal(); ui.Icon(piece.Icon, 34f); ui.Label(piece.Name + "  /  " + piece.Id); GUILayout.EndHorizontal(); var item = piece; GUILayout.BeginHorizontal(); ui.Button("SELECT PIECE", delegate { p.Players.SelectPiece(item); }, null, true); ui.Button("CREATE & EQUIP BUILD TOOL", delegate { var tool = p.Databases.Items.FirstOrDefault(delegate (CatalogEntry x) { return x.Item.m_shared.m_buildPieces != null && x.Item.m_shared.m_buildPieces.m_pieces.Any(delegate (GameObject y) { return y == item.Prefab; }); }); if (tool == null) throw new InvalidOperationException("No registered item exposes a piece table containing this piece."); p.Items.Spawn(new SpawnItemRequest { Prefab = tool.Id, Quantity = 1, Quality = 1, Equip = true }); p.Players.UnlockPieces(p.Databases); p.Players.SelectPiece(item); }, null, true); GUILayout.EndHorizontal(); ui.EndCard(); }
+            foreach (var piece in ui.Page("piece.page", p.Databases.Pieces.Where(delegate (CatalogEntry x) { return Match(x.Search, query); }).ToList(), 12)) { ui.BeginCard(); GUILayout.BeginHorizontal(); ui.Icon(piece.Icon, 34f); ui.Label(piece.Name + "  /  " + piece.Id); GUILayout.EndHorizontal(); GUILayout.BeginHorizontal(); ui.Button("SELECT PIECE", delegate { p.Players.SelectPiece(piece); }, null, true); ui.Button("CREATE & EQUIP BUILD TOOL", delegate { var tool = p.Databases.Items.FirstOrDefault(delegate (CatalogEntry x) { return x.Item.m_shared.m_buildPieces != null && x.Item.m_shared.m_buildPieces.m_pieces.Any(delegate (GameObject y) { return y == piece.Prefab; }); }); if (tool == null) throw new InvalidOperationException("No registered item exposes a piece table containing this piece."); p.Items.Spawn(new SpawnItemRequest { Prefab = tool.Id, Quantity = 1, Quality = 1, Equip = true }); p.Players.UnlockPieces(p.Databases); p.Players.SelectPiece(piece); }, null, true); GUILayout.EndHorizontal(); ui.EndCard(); }
         }
         /// <summary>
         /// Lists ObjectDB recipes with their station and ingredients, and can open a recipe's
@@ -840,7 +839,7 @@ namespace ValheimModProject.Tabs
                 // Finds the output's catalog entry by prefab reference or by prefab name and
                 // throws when neither matches. It then calls SelectItem so the spawner opens with
                 // default fields, and switches to the ITEMS tab.
-                Recipe chosen = recipe; ui.Button("SHOW OUTPUT IN ITEM SPAWNER", delegate { var output = p.Databases.Items.FirstOrDefault(delegate (CatalogEntry x) { return x.Prefab == chosen.m_item.gameObject || x.Id == chosen.m_item.gameObject.name; }); if (output == null) throw new InvalidOperationException("Recipe output is not in ObjectDB."); SelectItem(output); ui.Go("ITEMS"); }); ui.EndCard();
+                ui.Button("SHOW OUTPUT IN ITEM SPAWNER", delegate { var output = p.Databases.Items.FirstOrDefault(delegate (CatalogEntry x) { return x.Prefab == recipe.m_item.gameObject || x.Id == recipe.m_item.gameObject.name; }); if (output == null) throw new InvalidOperationException("Recipe output is not in ObjectDB."); SelectItem(output); ui.Go("ITEMS"); }); ui.EndCard();
             }
         }
         /// <summary>
@@ -873,7 +872,7 @@ namespace ValheimModProject.Tabs
             string query = ui.Search("world.keysearch");
             // Lists the world's current global keys, sorted and filtered by search. Clicking one
             // copies it into the editor for changing or removing.
-            if (ZoneSystem.instance != null) foreach (string currentKey in ui.Page("world.keypage", ZoneSystem.instance.GetGlobalKeys().Where(delegate (string x) { return Match(x, query); }).OrderBy(delegate (string x) { return x; }).ToList(), 14)) { string captured = currentKey; ui.Button(currentKey, delegate { ui.Set("world.keytext", captured); }); }
+            if (ZoneSystem.instance != null) foreach (string currentKey in ui.Page("world.keypage", ZoneSystem.instance.GetGlobalKeys().Where(delegate (string x) { return Match(x, query); }).OrderBy(delegate (string x) { return x; }).ToList(), 14)) ui.Button(currentKey, delegate { ui.Set("world.keytext", currentKey); });
             ui.Space(); ui.Label("EVENTS");
             if (RandEventSystem.instance != null)
             {

@@ -347,14 +347,13 @@ namespace ValheimModProject.UI
             // Everything drawn after this uses scaled units. That is why ActiveModalRect,
             // DrawPicker and DrawTooltip divide screen sizes by drawScale.
             GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * drawScale);
-            bool previousEnabledForWindow = GUI.enabled;
             // The window is still drawn but disabled while any modal is open or the toggle press
             // is suppressed, so background controls can't be clicked through a modal.
-            GUI.enabled = previousEnabledForWindow && !togglePress.BlocksGui(Time.frameCount) && confirmAction == null && dropdown == null && !keyCapture.Active;
+            GUI.enabled = previousEnabled && !togglePress.BlocksGui(Time.frameCount) && confirmAction == null && dropdown == null && !keyCapture.Active;
             rectangle=GUI.Window(781922,rectangle,DrawWindow,GUIContent.none,skin.window);
             // Modals drawn next are enabled again. They still respect toggle suppression but not
             // the window's own modal check.
-            GUI.enabled = previousEnabledForWindow && !togglePress.BlocksGui(Time.frameCount);
+            GUI.enabled = previousEnabled && !togglePress.BlocksGui(Time.frameCount);
             // When the window fills an axis, the free space is 0 and the fraction is stored as 0
             // to avoid dividing by zero.
             plugin.Settings.X.Value=maxX>0?rectangle.x/maxX:0f; plugin.Settings.Y.Value=maxY>0?rectangle.y/maxY:0f;
@@ -677,10 +676,10 @@ namespace ValheimModProject.UI
                 choices.TryGetValue(dropdown, out int current);
                 foreach (int index in matches.Skip(page*100).Take(100))
                 {
-                    // Locals are copied so each row's lambda keeps its own index and key, even
-                    // after dropdown is set to null.
-                    int chosen = index; string key = dropdown;
-                    if (GUILayout.Button(new GUIContent(dropdownValues[index], "Select " + dropdownValues[index] + ". " + HelpText.Field(dropdown,dropdownLabel)), index == current ? choiceSelected : choiceButton, GUILayout.MinHeight(38))) Enqueue("Select " + dropdownLabel, () => { choices[key] = chosen; dropdown = null; });
+                    // The key is copied so each row's lambda keeps it even after dropdown is set to
+                    // null.
+                    string key = dropdown;
+                    if (GUILayout.Button(new GUIContent(dropdownValues[index], "Select " + dropdownValues[index] + ". " + HelpText.Field(dropdown,dropdownLabel)), index == current ? choiceSelected : choiceButton, GUILayout.MinHeight(38))) Enqueue("Select " + dropdownLabel, () => { choices[key] = index; dropdown = null; });
                     HoverLast("Select " + dropdownValues[index] + ". " + HelpText.Field(dropdown,dropdownLabel));
                 }
                 GUILayout.EndScrollView(); GUILayout.FlexibleSpace();
