@@ -30,7 +30,7 @@ namespace ValheimModProject.Installer.Tests
         InstallPlan Install(List<PayloadFile> payload, Action<int> fault = null) { var plan = InstallEngine.Plan(game, payload, false); InstallEngine.Install(plan, delegate { }, fault, false); return plan; }
         string Action(InstallPlan plan, string relative) => plan.Steps.Single(s => s.File.RelativePath == relative).Action;
 
-        // Job I5: install writes the payload and a manifest that owns only the project's files.
+        // Install writes the payload and a manifest that owns only the project's files.
         [Fact]
         public void InstallWritesPayloadAndManifest()
         {
@@ -42,7 +42,7 @@ namespace ValheimModProject.Installer.Tests
             Assert.True(cfg.Shared); Assert.False(cfg.Owned);
         }
 
-        // Job I6: a dry run changes nothing; removal deletes owned files and keeps shared ones.
+        // A dry run changes nothing; removal deletes owned files and keeps shared ones.
         [Fact]
         public void UninstallRemovesOwnedFilesAndKeepsShared()
         {
@@ -195,7 +195,7 @@ namespace ValheimModProject.Installer.Tests
             public string ReadText(string path) => Files[Key(path)];
         }
 
-        // Job I3's engine: libraries from libraryfolders.vdf, Valheim from its appmanifest.
+        // Discovery: libraries from libraryfolders.vdf, Valheim from its appmanifest.
         [Fact]
         public void DiscoverFindsLibrariesAndValheim()
         {
@@ -235,7 +235,7 @@ namespace ValheimModProject.Installer.Tests
             }
         }
 
-        // Jobs I4 and I5 with the embedded payload: the bundled runtime passes CheckRuntime, the
+        // The embedded payload: the bundled runtime passes CheckRuntime, the
         // mod on disk is the built one, and uninstall keeps the shared runtime.
         [Fact]
         public void EmbeddedPayloadInstallsTheModAndAWorkingRuntime()
@@ -256,7 +256,7 @@ namespace ValheimModProject.Installer.Tests
             Assert.Contains("Choose a local Windows game directory.", output);
         }
 
-        // Job I3 from the command line: no Steam here, so exit 2 with the report written.
+        // --discover: no Steam here, so exit 2 with the report written.
         [Fact]
         public void DiscoverCommandReportsAndExitsTwoWithoutGames()
         {
@@ -266,7 +266,7 @@ namespace ValheimModProject.Installer.Tests
             Assert.StartsWith("Detected Steam Libraries: ", System.IO.File.ReadAllText(report));
         }
 
-        // Jobs I6 and I7 from the command line: each failure prints ERROR and exits 1.
+        // The command line: each failure prints ERROR and exits 1.
         [Fact]
         public void CommandLineErrorsPrintErrorAndExitOne()
         {
@@ -277,7 +277,7 @@ namespace ValheimModProject.Installer.Tests
             Assert.StartsWith("ERROR: Choose a local Windows game directory.", output);
         }
 
-        // Job I8: without the .NET 4.8 Release value the program shows the box and exits 4.
+        // Without the .NET 4.8 Release value the program shows the box and exits 4.
         [Fact]
         public void MissingFrameworkShowsTheBoxAndExitsFour()
         {
@@ -298,7 +298,7 @@ namespace ValheimModProject.Installer.Tests
         static Button FindButton(Control root, string text) => root.Controls.Cast<Control>().Select(c => c as Button != null && c.Text == text ? (Button)c : FindButton(c, text)).FirstOrDefault(b => b != null);
         static string PageLabel(SetupWindow window) => ((Label)typeof(SetupWindow).GetField("pageLabel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).Text;
 
-        // Job I1: the wizard opens on its welcome page and CONTINUE moves to FIND VALHEIM.
+        // The wizard opens on its welcome page and CONTINUE moves to FIND VALHEIM.
         [Fact]
         public void WizardMovesFromWelcomeToFindValheim()
         {
@@ -313,7 +313,7 @@ namespace ValheimModProject.Installer.Tests
             }
         }
 
-        // Job I2: the UNINSTALL button switches modes, and a copy started as Uninstall opens in
+        // The UNINSTALL button switches modes, and a copy started as Uninstall opens in
         // uninstall mode.
         [Fact]
         public void UninstallModeFromTheButtonAndFromTheProgramName()

@@ -7,13 +7,13 @@ using Xunit;
 namespace ValheimModMenu.Tests
 {
     /// <summary>
-    /// One test a job (shared/JOBS.md M1–M19), through Plugin, MenuWindow and MenuTabs as the
+    /// One test a job, through Plugin, MenuWindow and MenuTabs as the
     /// plug-in joins them in the stand-in host.
     /// </summary>
     public sealed class JobTests : Session
     {
         [Fact]
-        public void M1_LoadsPatchesRestoresOnSceneChangeAndUnpatchesOnShutdown()
+        public void LoadsPatchesRestoresOnSceneChangeAndUnpatchesOnShutdown()
         {
             Assert.Contains(BepInEx.Logging.Logger.RecentLines, l => l.Contains("Valheim Mod Menu 1.0.2 loaded. Press Insert."));
             Assert.NotEmpty(P.Runtime.PatchStatus);
@@ -31,7 +31,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M2_KeyOpensMenuEscapeClosesModalThenMenuAndPickersChoose()
+        public void KeyOpensMenuEscapeClosesModalThenMenuAndPickersChoose()
         {
             Host.Press(KeyCode.Insert);
             Assert.True(P.Menu.IsOpen);
@@ -50,7 +50,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M2_OpenMenuAndItsClosingClickKeepTheirClicksFromTheGame()
+        public void OpenMenuAndItsClosingClickKeepTheirClicksFromTheGame()
         {
             Player.EquipItem(Player.GetInventory().GetAllItems().First(x => x.m_dropPrefab.name == "SwordIron"), false);
             Host.Press(KeyCode.Mouse0);
@@ -65,7 +65,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M3_HomeShowsCountsAndHeals()
+        public void HomeShowsCountsAndHeals()
         {
             Open("HOME");
             Assert.Contains("17 items   •   5 creatures   •   38 registered prefabs", Screen);
@@ -75,7 +75,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M4_PlayerTogglesAndNumbersTakeEffect()
+        public void PlayerTogglesAndNumbersTakeEffect()
         {
             Open("PLAYER");
             float speed = Player.m_speed;
@@ -91,7 +91,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M5_ItemSpawnerSplitsStacksAndKeepsRecentAndFavorites()
+        public void ItemSpawnerSplitsStacksAndKeepsRecentAndFavorites()
         {
             Open("ITEMS"); Click("Resin  /  Resin");
             Type("Quantity", "250"); Click("SPAWN ITEM");
@@ -104,7 +104,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M6_InventoryEditsInstanceAndStatOverridesTakeEffect()
+        public void InventoryEditsInstanceAndStatOverridesTakeEffect()
         {
             Open("INVENTORY");
             var sword = Player.GetInventory().GetAllItems().First(x => x.m_dropPrefab.name == "SwordIron");
@@ -121,7 +121,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M7_CombatScalesOutgoingHitsAndOneHitKillsHostiles()
+        public void CombatScalesOutgoingHitsAndOneHitKillsHostiles()
         {
             Open("COMBAT");
             Slide("Damage multiplier", 2f); Click("One Hit Kill (hostiles)");
@@ -135,7 +135,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M8_SkillsSetAndGainFollowTheMenu()
+        public void SkillsSetAndGainFollowTheMenu()
         {
             Open("SKILLS");
             Click("MAX");
@@ -148,7 +148,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M9_PowersAndStatusEffects()
+        public void PowersAndStatusEffects()
         {
             Open("POWERS");
             Click("ACTIVATE POWER");
@@ -162,7 +162,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M10_CreatureSpawnedTamedWithItsNameThenUndone()
+        public void CreatureSpawnedTamedWithItsNameThenUndone()
         {
             Open("CREATURES"); Click("Boar / Boar / Passive Tameable");
             Click("Tamed, when a Tameable component is present"); Type("Pet name", "Hildir"); Click("SPAWN CREATURES");
@@ -175,7 +175,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M11_BuildingCostAndPieceSelection()
+        public void BuildingCostAndPieceSelection()
         {
             Open("BUILDING");
             var wall = P.Databases.Pieces.First(x => x.Id == "woodwall").Piece;
@@ -188,7 +188,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M12_CraftingCostsAndStations()
+        public void CraftingCostsAndStations()
         {
             Open("CRAFTING");
             var recipe = ObjectDB.instance.m_recipes.First(x => x.m_item.name == "SwordIron");
@@ -202,7 +202,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M13_WorldKeysAndEvents()
+        public void WorldKeysAndEvents()
         {
             Open("WORLD");
             Type("Key and optional value", "nobuildcost"); Confirm("ADD / SET KEY");
@@ -214,7 +214,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M14_WeatherTimeOfDayWindAndReset()
+        public void WeatherTimeOfDayWindAndReset()
         {
             Open("WEATHER"); Click("NOON");
             Assert.True(EnvMan.instance.m_debugTimeOfDay);
@@ -226,7 +226,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M15_BookmarkSavedRenamedKeptAcrossRestartAndTeleportedTo()
+        public void BookmarkSavedRenamedKeptAcrossRestartAndTeleportedTo()
         {
             Open("MAP / TELEPORT");
             Type("Bookmark / pin name", "Home"); Click("SAVE BOOKMARK");
@@ -249,7 +249,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M16_UtilitiesRefillAndEspLabelsWhileClosed()
+        public void UtilitiesRefillAndEspLabelsWhileClosed()
         {
             Open("UTILITIES");
             var fire = Near<Fireplace>("fire_pit");
@@ -263,7 +263,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M17_DebugDumpsAndReport()
+        public void DebugDumpsAndReport()
         {
             Open("DEBUG");
             Assert.Contains("Patch registration: " + P.Runtime.PatchStatus.Count + "/" + P.Runtime.PatchStatus.Count, Screen);
@@ -272,7 +272,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M18_SettingsKeyCaptureScaleAndReset()
+        public void SettingsKeyCaptureScaleAndReset()
         {
             Open("SETTINGS");
             Click("SET MENU KEY"); Host.Press(KeyCode.F7);
@@ -287,7 +287,7 @@ namespace ValheimModMenu.Tests
         }
 
         [Fact]
-        public void M19_UnreadableStateIsSetAsideAndDefaultsUsed()
+        public void UnreadableStateIsSetAsideAndDefaultsUsed()
         {
             Open("ITEMS"); Click("Wood  /  Wood"); Click("FAVORITE");
             Host.Dispose(); Host = Start();
